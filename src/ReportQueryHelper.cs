@@ -1,0 +1,383 @@
+#region
+using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.Transactions;
+#endregion
+namespace MSSQLDrvDotNet {
+	/// <summary>
+	/// Запрос значений параметров для формирования отчетов и событий
+	/// </summary>
+	public class ReportQueryHelper {
+		private const double _OneSec = 0d;
+
+		StorageNet Storage;
+		int FDeviceID;
+		int FAdapterID;
+		int FMethodType;
+		DateTime FStartTime;
+		DateTime FFinishTime;
+		double FTimeInc;
+		List<TParameterRec> FParameters = new List<TParameterRec>();
+		List<DateTime> FTimes = new List<DateTime>();
+		List<int> FStatuses = new List<int>();
+
+		/// <summary>
+		/// Идентификатор прибора
+		/// </summary>
+		public int ID_Device { get { return this.FDeviceID; } }
+		/// <summary>
+		/// Идентификатор адаптера
+		/// </summary>
+		public int ID_Adapter { get { return this.FAdapterID; } }
+		/// <summary>
+		/// Метод расчета
+		/// </summary>
+		public int MethodType { get { return this.FMethodType; } }
+		/// <summary>
+		/// Время регистрации в запросе
+		/// </summary>
+		public DateTime StartTime { get { return this.FStartTime; } }
+		/// <summary>
+		/// Время начала регистрации в запросе
+		/// </summary>
+		public DateTime FinishTime { get { return FFinishTime; } }
+		/// <summary>
+		/// Интервал расчета в запросе
+		/// </summary>
+		public double TimeInc { get { return this.FTimeInc; } }
+		/// <summary>
+		/// Количество параметров в запросе
+		/// </summary>
+		public int ParamCount { get { return FParameters.Count; } }
+		/// <summary>
+		/// Создает объект запроса расчета в запрос расчета к системе
+		/// </summary>
+		/// <param name="Storage"></param>
+		/// <param name="DeviceID"></param>
+		/// <param name="AdapterID"></param>
+		/// <param name="MethodType"></param>
+		/// <param name="StartTime"></param>
+		/// <param name="FinishTime"></param>
+		/// <param name="TimeInc"></param>
+		/// <param name="IDParams"></param>
+		public ReportQueryHelper(StorageNet Storage, int DeviceID, int AdapterID, int MethodType, DateTime StartTime, DateTime FinishTime, double TimeInc, List<int> IDParams) {
+			this.Storage = Storage;
+			FDeviceID = DeviceID;
+			FAdapterID = AdapterID;
+			FMethodType = MethodType;
+			this.FStartTime = StartTime;
+			this.FFinishTime = FinishTime;
+			FTimeInc = TimeInc;
+			FParameters = new List<TParameterRec>();
+			foreach (int ID in IDParams) {
+				TParameterRec PM = new TParameterRec();
+				PM.ID_Param = ID;
+				PM.Values = null;
+				FParameters.Add(PM);
+			}
+		}
+		/// <summary>
+		/// Возвращает значение параметра по его номеру и индексу записи
+		/// </summary>
+		public ParamEnhValue GetParamValue(int AParamIdx, int ARecIdx) {
+			return FParameters[AParamIdx].Values[ARecIdx];
+		}
+		/// <summary>
+		/// Устанавливает значение параметра по его номеру и индексу записи
+		/// </summary>
+		/// <param name="AParamIdx">Индекс параметра</param>
+		/// <param name="ARecIdx">Индекс записи</param>
+		/// <param name="Value">Устанавливаемое значение параметра</param>
+		public void SetParamValue(int AParamIdx, int ARecIdx, ParamEnhValue Value) {
+			FParameters[AParamIdx].Values[ARecIdx] = Value;
+		}
+		/// <summary>
+		/// Возвращает время записи по ее индексу
+		/// </summary>
+		/// <param name="AIndex">Индекс записи</param>
+		/// <returns>Время записи</returns>
+		public DateTime GetRec_Time(int AIndex) {
+			return FTimes[AIndex];
+		}
+		/// <summary>
+		/// Устанавливает время записи по ее индексу
+		/// </summary>
+		/// <param name="AIndex">Индекс записи</param>
+		/// <param name="Value">Устанавливаемое время записи</param>
+		public void SetRec_Time(int AIndex, DateTime Value) {
+			FTimes[AIndex] = Value;
+		}
+		/// <summary>
+		/// Возвращает запись - результата запроса параметров по ее индексу
+		/// </summary>
+		/// <param name="AParamIdx">Индекс записи параметра</param>
+		/// <returns>Запись - результат запроса параметров</returns>
+		public TParameterRec GetParamRec(int AParamIdx) {
+			return FParameters[AParamIdx];
+		}
+		int PrepareCalcArrays(ref List<TimeInterval> FTimes, ref List<TParameterRec> FParams) {
+			FTimes.Clear();
+			FParams.Clear();
+			int Result = (int)Math.Truncate((FinishTime.ToOADate() - StartTime.ToOADate()) / TimeInc + _OneSec);
+			FStatuses.Clear();
+			ParamEnhValue V;
+			for (int I = 0; I < Result; I++) {    //Вычисление количества интервалов запроса по времени и заполнение массива значений параметров
+				TimeInterval RT = new TimeInterval();
+				RT.Start = StartTime.AddDays(I * TimeInc);
+				RT.Finish = StartTime.AddDays((I + 1) * TimeInc);
+				FTimes.Add(RT);
+				FStatuses.Add(-1);
+			}
+			V.Value = 0;
+			V.IsNull = 1;
+			for (int I = 0; I < ParamCount; I++) {    // Инициализация массивов значениями NULL
+				TParameterRec R = new TParameterRec();
+				R.ID_Param = FParameters[I].ID_Param;
+				List<ParamEnhValue> VS = new List<ParamEnhValue>();
+				for (int J = 0; J < Result; J++) VS.Add(V);
+				R.Values = VS;
+				FParams.Add(R);
+			}
+			return Result;
+		}
+		/// <summary>
+		/// Добавляет запись в запрос на расчет
+		/// </summary>
+		public int AddRecord(DateTime ARecTime, int ARecStatus) {
+			FTimes.Add(ARecTime);
+			FStatuses.Add(ARecStatus);
+			return FTimes.Count - 1; // индекс записи
+		}
+		///  <summary>
+		/// Осуществляет запрос расчета по переменным с тем сохранением одинаковых значений параметров метода расчета BEGIN
+		///  </summary>
+		///  <param name="AValuesOnBegin">Сохранять ли одинаковые значения в записи или нет</param>
+		///  <param name="AList">Возвращает список значений, рассчитанных по запросу</param>
+		///  <returns>Возвращает TRUE, если запрос выполнен и FALSE при ошибке выполнения</returns>
+		public bool GetVarValues(bool AValuesOnBegin, out TReportQueryResult AList) {
+			AList = new TReportQueryResult();
+			AList.Times = new List<TimeInterval>();
+			AList.Values = new List<TParameterRec>();
+			int RecordCnt = PrepareCalcArrays(ref AList.Times, ref AList.Values);
+			bool res = Storage._Get_Report_VarValues(this.FAdapterID, this.FStartTime, this.TimeInc, RecordCnt, AValuesOnBegin, ref AList.Values);
+			return res;
+		}
+		///  <summary>
+		/// Осуществляет запрос расчета по переменным с тем сохранением одинаковых значений параметров и флагом записи метода расчета STEP
+		///  </summary>
+		///  <param name="AValuesOnBegin">Сохранять ли одинаковые значения в записи или нет</param>
+		///  <param name="ATimes">Возвращает список интервалов расчета</param>
+		///  <param name="AParams">Возвращает список параметров записей метода расчета STEP</param>
+		///  <param name="AIntervalNums">Возвращает список с номерами интервала записей метода расчета STEP</param>
+		///  <returns>Возвращает TRUE, если запрос выполнен и FALSE при ошибке выполнения</returns>
+		public bool GetVarValuesWithFlags(bool AValuesOnBegin, out List<TimeInterval> ATimes, out List<TParameterRec> AParams, out List<int> AIntervalNums) {
+			ATimes = new List<TimeInterval>();
+			AParams = new List<TParameterRec>();
+			AIntervalNums = new List<int>();
+			int RecordCnt = PrepareCalcArrays(ref ATimes, ref AParams);
+			return Storage._Get_Report_VarValues_With_Flags(this.FAdapterID, this.FStartTime, this.TimeInc, RecordCnt, AValuesOnBegin, 
+				ref AParams, ref FStatuses, ref AIntervalNums);
+		}
+		///  <summary>
+		/// Осуществляет запрос расчета по переменным с тем сохранением одинаковых значений параметров и флагом записи метода расчета SUM
+		///  </summary>
+		/// <param name="AList">Возвращает список значений, рассчитанных по запросу</param>
+		///  <returns>Возвращает TRUE, если запрос выполнен и FALSE при ошибке выполнения</returns>
+		public bool GetVarValuesSum(out TReportQueryResult AList) {
+			List<TimeInterval> ATimes = new List<TimeInterval>();
+			List<TParameterRec> AParams = new List<TParameterRec>();
+			int RecordCnt = PrepareCalcArrays(ref ATimes, ref AParams);
+			List<int> AIntervalNums = new List<int>();
+			for (int i = 0; i < RecordCnt; i++) AIntervalNums.Add(-1);
+			bool res = Storage._Get_Report_VarValues(this.FAdapterID, this.FStartTime, this.TimeInc, RecordCnt, false, ref AParams);
+			if (res) {
+				for (int I = 0; I < ATimes.Count; I++) {
+					DateTime TS = ATimes[I].Finish;
+					int dst = (int)Math.Truncate((TS.ToOADate() - StartTime.ToOADate()) / TimeInc);
+					if (dst >= 0 && dst < RecordCnt) {
+						for (int J = 0; J < ParamCount; J++) {
+							ParamEnhValue V = AParams[J].Values[dst];
+							V.Value = V.Value + AParams[J].Values[I].Value;
+							if ((V.IsNull == 1) && (AParams[J].Values[I].IsNull == 0)) V.IsNull = 0;
+						}
+					}
+				}
+			}
+			AList.Times = ATimes;
+			AList.Values = AParams;
+			return res;
+		}
+		///  <summary>
+		/// Осуществляет запрос расчета по переменным с тГем сохранением одинаковых значений параметров и флагом записи метода расчета DELTA
+		///  </summary>
+		/// <param name="AList">Возвращает список значений, рассчитанных по запросу</param>
+		///  <returns>Возвращает TRUE, если запрос выполнен и FALSE при ошибке выполнения</returns>
+		public bool GetVarDelta(out TReportQueryResult AList) {
+			AList = new TReportQueryResult();
+			List<bool> FIntegral = new List<bool>();
+			List<double> FOverloadValueList = new List<double>();
+			List<TimeInterval> NTimes;
+			List<TParameterRec> FQueryList;
+			List<TParameterRec> NList = new List<TParameterRec>();
+			int RecordCnt, KLen, dst;
+			List<int> RIdxArr;
+			ParamEnhValue FQVal, FVal1, V, NullValue;
+			NullValue.Value = 0;
+			NullValue.IsNull = 1;
+			FFinishTime = FFinishTime.AddDays(TimeInc);
+			RecordCnt = (int)Math.Truncate((FinishTime.ToOADate() - StartTime.ToOADate()) / TimeInc + _OneSec);
+			for (int i = 0; i < ParamCount; i++) {
+				TParameterRec rec;
+				rec.ID_Param = FParameters[i].ID_Param;
+				rec.Values = new List<ParamEnhValue>();
+				for (int j = 0; j < RecordCnt; j++) {
+					ParamEnhValue fv;
+					fv = NullValue;
+					rec.Values.Add(fv);
+				}
+				NList.Add(rec);
+			}
+			bool res = GetVarValuesWithFlags(true, out NTimes, out FQueryList, out RIdxArr);
+			if (!res) return res;
+			if (FQueryList.Count > 0) {    //Получение информации о параметрах - идентификаторах записей
+				FIntegral = new List<bool>();
+				FOverloadValueList = new List<double>();
+				for (int i = 0; i < FQueryList.Count; i++) {
+					TDB_ParamRecExt rec;
+					if (Storage._Param_GetInfo(FQueryList[i].ID_Param, out rec)) {
+						FIntegral.Add(rec.ParamType == ParamType.Integral);
+						FOverloadValueList.Add(rec.OverloadValue);
+					} else {
+						FIntegral.Add(false);
+						FOverloadValueList.Add(0);
+					}
+				}
+			}
+			int PNum = FQueryList.Count;
+			KLen = RIdxArr.Count;
+			for (int i = 0; i < PNum; i++) {
+				for (int ii = 0; ii <= KLen - 2; ii++) {
+					dst = RIdxArr[ii + 1];
+					if (dst < 0) continue;
+					V = NList[i].Values[dst]; //V - текущее значение результата - хранится в расписании под 1-ым ключем записи
+					FQVal = FQueryList[i].Values[ii + 1];
+					if ((FQVal.IsNull == 0) && (FStatuses[ii + 1] != -1) && ((FStatuses[ii + 1] & 2) != 0)) {
+						NList[i].Values[dst] = NullValue;
+						continue;
+					}
+					FVal1 = FQueryList[i].Values[ii];
+					if ((FVal1.IsNull == 1) || (FQVal.IsNull == 1)) continue;
+					V.IsNull = 0;
+					V.Value = V.Value + FQVal.Value - FVal1.Value;
+					if (FIntegral[i] && (V.Value < 0.0)) V.Value += FOverloadValueList[i];
+					NList[i].Values[RIdxArr[ii]] = V;
+				}
+			}
+			if (NTimes.Count > 0) NTimes.RemoveAt(NTimes.Count - 1);
+			AList.Times = NTimes;
+			AList.Values = NList;
+			return res;
+		}
+		///  <summary>
+		/// Осуществляет запрос расчета по переменным с тем сохранением одинаковых значений параметров и флагом записи метода расчета OR
+		/// Расчитывается побитовое ИЛИ  (not and) всех параметров метода расчета OR в пределах интервала
+		///  </summary>
+		/// <param name="AList">Возвращает список значений, рассчитанных по запросу</param>
+		///  <returns>Возвращает TRUE, если запрос выполнен и FALSE при ошибке выполнения</returns>
+		public bool GetVarOR(out TReportQueryResult AList) {
+			AList = new TReportQueryResult();
+
+			double FQVal, FVal;
+			ParamEnhValue PVal, PNValue;
+			List<TimeInterval> NTimes = new List<TimeInterval>();
+			List<TParameterRec> NList = new List<TParameterRec>();
+			int RecordCnt = PrepareCalcArrays(ref NTimes, ref NList);
+			bool res = Storage._Get_Report_VarValues(this.FAdapterID, this.FStartTime, this.TimeInc, RecordCnt, false, ref NList);
+			for (int i = 0; i < NTimes.Count; i++) {
+				int dst = (int)Math.Truncate((GetRec_Time(i).ToOADate() - StartTime.ToOADate()) / this.TimeInc + _OneSec);
+				if (dst < 0 || dst >= RecordCnt) continue;
+				for (int j = 0; j < NList.Count; j++) {
+					PVal = NList[j].Values[dst];
+					PNValue = GetParamValue(j, i); // индексом записи
+					if (PVal.IsNull == 1) FQVal = 0.0; else FQVal = PVal.Value;
+					if (PNValue.IsNull == 1) FVal = 0.0; else FVal = PNValue.Value;
+					PVal.Value = (int)FQVal | (int)FVal;
+					PVal.IsNull = (short)(PVal.IsNull & PNValue.IsNull);
+					NList[j].Values[dst] = PVal;
+				}
+			}
+			AList.Times = NTimes;
+			AList.Values = NList;
+			return res;
+		}
+		///  <summary>
+		/// Осуществляет запрос расчета по переменным с тем сохранением одинаковых значений параметров и флагом записи метода расчета AVG
+		///  </summary>
+		/// <param name="AList">Возвращает список значений, рассчитанных по запросу</param>
+		///  <returns>Возвращает TRUE, если запрос выполнен и FALSE при ошибке выполнения</returns>
+
+		public bool GetVarAVG(out TReportQueryResult AList) {
+			double FQVal, FVal;
+			ParamEnhValue PVal, PNValue;
+
+			AList = new TReportQueryResult();
+			List<TimeInterval> NTimes = new List<TimeInterval>();
+			List<TParameterRec> NList = new List<TParameterRec>();
+			int RecordCnt = PrepareCalcArrays(ref NTimes, ref NList);
+			int[,] NIdx = new int[ParamCount, RecordCnt];
+			for (int i = 0; i < ParamCount; i++) {
+				for (int j = 0; j < RecordCnt; j++) NIdx[i, j] = 0;
+			}
+			bool res = Storage._Get_Report_VarValues(this.FAdapterID, this.FStartTime, this.TimeInc, RecordCnt, false, ref NList);
+
+			if (res) {
+				for (int i = 0; i < RecordCnt; i++) {
+					DateTime FDate = NTimes[i].Start;
+					int dst = (int)Math.Truncate((FDate.ToOADate() - StartTime.ToOADate()) / this.TimeInc + _OneSec);
+					int dst2 = (int)Math.Truncate((FDate.ToOADate() - StartTime.ToOADate() - _OneSec) / this.TimeInc + _OneSec);
+					if (dst >= 0 && dst < RecordCnt) {
+						for (int j = 0; j < NList.Count; j++) {
+							PNValue = NList[j].Values[i];
+							if (PNValue.IsNull == 1) continue;
+							PVal = NList[j].Values[dst];
+							if (PVal.IsNull == 1) FQVal = 0.0; else FQVal = PVal.Value;
+							if (PNValue.IsNull == 1) FVal = 0.0; else FVal = PNValue.Value;
+							PVal.Value = FQVal + FVal;
+							PVal.IsNull = (short)(PVal.IsNull & PNValue.IsNull);
+							NList[j].Values[dst] = PVal;
+							if (PVal.IsNull == 0) ++NIdx[j, dst];
+						}
+					}
+					if (dst != dst2 && dst2 >= 0 && dst2 < RecordCnt) {
+						for (int j = 0; j < NList.Count; j++) {
+							PNValue = NList[j].Values[i];
+							if (PNValue.IsNull == 1) continue;
+							PVal = NList[j].Values[dst2];
+							if (PVal.IsNull == 1) FQVal = 0.0; else FQVal = PVal.Value;
+							if (PNValue.IsNull == 1) FVal = 0.0; else FVal = PNValue.Value;
+							PVal.Value = FQVal + FVal;
+							PVal.IsNull = (short)(PVal.IsNull & PNValue.IsNull);
+							NList[j].Values[dst2] = PVal;
+							if (PVal.IsNull == 0) ++NIdx[j, dst2];
+						}
+					}
+				}
+				for (int j = 0; j < NList.Count; j++) {
+					for (int i = 0; i < NList[j].Values.Count; i++) {
+						PVal = NList[j].Values[i];
+						if (PVal.IsNull == 0) PVal.Value = PVal.Value / NIdx[j, i];
+						NList[j].Values[i] = PVal;
+					}
+				}
+			} else {
+				NList.Clear();
+				NTimes.Clear();
+			}
+			AList.Times = NTimes;
+			AList.Values = NList;
+			return res;
+		}
+
+	}
+}
