@@ -10,7 +10,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
 using System.Text.RegularExpressions;
-using ZENDAZORegSoft;
 using Microsoft.Win32;
 
 namespace MSSQLDrvDotNet

@@ -5,7 +5,6 @@
  * together with the device.
  */
 using System;
-using EDBVS;
 
 namespace MSSQLDrvDotNet
 {

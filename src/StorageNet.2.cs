@@ -3,13 +3,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.OracleClient;
 using MSSQLDrvDotNet;
-using TimeZoneControl;
 using System.Data.SqlTypes;
 using System.Data.SqlClient;
-using SystemDLL;
 using System.Transactions;
-using Inventory_dll;
-using Ilk.Base.LIB_DBF;
 
 namespace MSSQLDrvDotNet 
 {

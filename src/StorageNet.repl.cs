@@ -8,7 +8,6 @@ using System.Data.OracleClient;
 using System.Transactions;
 using System.Security.Cryptography;
 
-using BSLibrary;
 using FirebirdSql.Data.FirebirdClient;
 using MySql.Data.MySqlClient;
 
