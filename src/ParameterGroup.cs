@@ -62,7 +62,7 @@ namespace MSSQLDrvDotNet
 			Array RecordData=(Array)ARecordBlock;
 			if(RecordData.Length < 7) return;
 			GroupDatabase Db=this.GetDatabase((int)(RecordData.GetValue(2)));
-			if(Db==null && Db.CheckRecordCount()) return;
+			if(Db==null || !Db.CheckRecordCount()) return;
 			Db.FCnt++;
 			if(this.Storage.AddThread != null)
 				Storage.AddThread.AddItem(this, (Array)ARecordBlock);

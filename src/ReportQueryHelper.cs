@@ -200,6 +200,7 @@ namespace MSSQLDrvDotNet {
 							ParamEnhValue V = AParams[J].Values[dst];
 							V.Value = V.Value + AParams[J].Values[I].Value;
 							if ((V.IsNull == 1) && (AParams[J].Values[I].IsNull == 0)) V.IsNull = 0;
+							AParams[J].Values[dst] = V;
 						}
 					}
 				}
@@ -295,11 +296,11 @@ namespace MSSQLDrvDotNet {
 			int RecordCnt = PrepareCalcArrays(ref NTimes, ref NList);
 			bool res = Storage._Get_Report_VarValues(this.FAdapterID, this.FStartTime, this.TimeInc, RecordCnt, false, ref NList);
 			for (int i = 0; i < NTimes.Count; i++) {
-				int dst = (int)Math.Truncate((GetRec_Time(i).ToOADate() - StartTime.ToOADate()) / this.TimeInc + _OneSec);
+				int dst = (int)Math.Truncate((NTimes[i].Start.ToOADate() - StartTime.ToOADate()) / this.TimeInc + _OneSec);
 				if (dst < 0 || dst >= RecordCnt) continue;
 				for (int j = 0; j < NList.Count; j++) {
 					PVal = NList[j].Values[dst];
-					PNValue = GetParamValue(j, i); // индексом записи
+					PNValue = NList[j].Values[i]; // индексом записи
 					if (PVal.IsNull == 1) FQVal = 0.0; else FQVal = PVal.Value;
 					if (PNValue.IsNull == 1) FVal = 0.0; else FVal = PNValue.Value;
 					PVal.Value = (int)FQVal | (int)FVal;

@@ -249,8 +249,14 @@ namespace MSSQLDrvDotNet
                     // SELECT for each value. Two values give "SELECT
                     // @AdapterID,@id0,@value0,@mvalue0 UNION ALL SELECT
                     // @AdapterID,@id1,@value1,@mvalue1", with matching parameters added.
+                    // MySQL needs the separator, and replaces the existing current rows by key.
+                    bool mySQL = FStg.SType == ServerTypes.MySQL;
                     cmd = FStg.NewCommand("INSERT INTO RECORDS_CUR SELECT @AdapterID, @RecTime "
+                        + (mySQL ? "ON DUPLICATE KEY UPDATE RECORD_TIME=VALUES(RECORD_TIME); " : "")
                         + "INSERT INTO DATA_CUR ", CommandType.Text);
+                    cmd.Connection = connect;
+                    cmd.Parameters.Add(FStg.NewParameter("AdapterID", DbType.Int32, ParameterDirection.Input, AGroup.ID));
+                    cmd.Parameters.Add(FStg.NewParameter("RecTime", DbType.DateTime, ParameterDirection.Input, dt));
                     for (int i = 0; i < pIDs.Count; i++)
                     {
                         string id = "id" + i.ToString();
@@ -262,6 +268,8 @@ namespace MSSQLDrvDotNet
                         cmd.Parameters.Add(FStg.NewParameter(v, DbType.Double, ParameterDirection.Input, Values1[i]));
                         cmd.Parameters.Add(FStg.NewParameter(m, DbType.Double, ParameterDirection.Input, Values2[i]));
                     }
+                    if (mySQL)
+                        cmd.CommandText += "ON DUPLICATE KEY UPDATE PARAM_VALUE=VALUES(PARAM_VALUE), MEASURE_VALUE=VALUES(MEASURE_VALUE)";
                 }
                 return cmd;
             }
