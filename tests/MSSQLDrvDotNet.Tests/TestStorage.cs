@@ -15,6 +15,11 @@ namespace MSSQLDrvDotNet.Tests
     /// </summary>
     public class TestStorage : StorageMySQL, IDisposable
     {
+        static TestStorage()
+        {
+            TestDb.RegisterDeviceTypes();
+        }
+
         public TestStorage(string ALogin = "admin", string APassword = "")
         {
             DbConnectionStringBuilder csb = SqlStringBySettings(TestDb.MySqlSettings(), SType, 30);
