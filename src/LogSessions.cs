@@ -28,7 +28,7 @@ namespace MSSQLDrvDotNet
 
         public void DeleteSession(int aIndex)
         {
-            this.FStorage._Log_DropSession(aIndex);
+            this.FStorage._Log_DropSession(this.FList[aIndex]);
         }
 
         public LogSession ByIndex(int AIndex)
