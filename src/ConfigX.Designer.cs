@@ -162,6 +162,7 @@ namespace MSSQLDrvDotNet
             this.cbWinAuth.Text = "Windows - аутентификация";
             this.cbWinAuth.UseVisualStyleBackColor = true;
             this.cbWinAuth.CheckedChanged += new System.EventHandler(this.tbServer_TextChanged);
+            this.cbWinAuth.CheckedChanged += new System.EventHandler(this.cbWinAuth_CheckedChanged);
             // 
             // cbCompression
             // 
