@@ -19,6 +19,7 @@ namespace MSSQLDrvDotNet {
 				_NoDeviceLimit = false;
 				_NoSoftLimit = false;
 				_MaxDevs = 0;
+				_Comps = new SoftSupportComponents[0];
 				_Devices = new SoftSupportDeviceType[RealDevices.Length];
 				for (int i = 0; i < RealDevices.Length; i++) {
 					_Devices[i] = new SoftSupportDeviceType(RealDevices[i].CLSID, RealDevices[i].Name, null);
