@@ -309,105 +309,69 @@ BEGIN
     SET REC_ID = LAST_INSERT_ID();
 END //
 
+-- Fills the temporary table report_params (POS, PID) from the hex text of the parameter IDs, four bytes each.
+CREATE PROCEDURE Report_Params(IN paramsID TEXT)
+BEGIN
+    DECLARE i INT DEFAULT 0;
+    DROP TEMPORARY TABLE IF EXISTS report_params;
+    CREATE TEMPORARY TABLE report_params (POS INT NOT NULL PRIMARY KEY, PID INT NOT NULL);
+    WHILE (i + 1) * 8 <= LENGTH(paramsID) DO
+        INSERT INTO report_params VALUES (i, CONV(SUBSTRING(paramsID, i * 8 + 1, 8), 16, 10));
+        SET i = i + 1;
+    END WHILE;
+END //
+
+-- Fills the temporary table report_records (I, ID_RECORD, STATUS): for each interval i (0 to cnt-1) the
+-- adapter's latest record in (T(i) - incr, T(i)], T(i) = _start + i*incr days in whole seconds, or NULL.
+CREATE PROCEDURE Report_Records(IN id_adap INT, IN _start DATETIME(6), IN incr DOUBLE, IN cnt INT)
+BEGIN
+    DECLARE i INT DEFAULT 0;
+    DECLARE step BIGINT DEFAULT ROUND(incr * 86400);
+    DROP TEMPORARY TABLE IF EXISTS report_records;
+    CREATE TEMPORARY TABLE report_records (I INT NOT NULL PRIMARY KEY, ID_RECORD INT, STATUS INT);
+    WHILE i < cnt DO
+        INSERT INTO report_records (I, ID_RECORD)
+            SELECT i, (SELECT ID_RECORD FROM RECORDS WHERE ID_ADAPTER = id_adap
+                AND RECORD_TIME > _start + INTERVAL (i - 1) * step SECOND AND RECORD_TIME <= _start + INTERVAL i * step SECOND
+                ORDER BY RECORD_TIME DESC, ID_RECORD DESC LIMIT 1);
+        SET i = i + 1;
+    END WHILE;
+    UPDATE report_records rr JOIN RECORDS r ON r.ID_RECORD = rr.ID_RECORD SET rr.STATUS = r.STATUS;
+END //
+
 -- Gives the adapter's records between two times, then (parameter position, record position, value) rows.
 CREATE PROCEDURE Records_Enum_ValuesEx(IN id_adap INT, IN fromtim DATETIME(6), IN totime DATETIME(6), IN paramsID TEXT)
 BEGIN
+    CALL Report_Params(paramsID);
     SELECT ID_RECORD, RECORD_TIME, STATUS, RECORD_INDEX FROM RECORDS
     WHERE ID_ADAPTER = id_adap AND RECORD_TIME BETWEEN fromtim AND totime
     ORDER BY RECORD_TIME, ID_RECORD;
-    WITH RECURSIVE
-        pn (POS) AS (
-            SELECT 0 FROM DUAL WHERE LENGTH(paramsID) >= 8
-            UNION ALL
-            SELECT 2 * pn.POS + k.K FROM pn JOIN (SELECT 1 AS K UNION ALL SELECT 2) k WHERE (2 * pn.POS + k.K + 1) * 8 <= LENGTH(paramsID)
-        ),
-        pl (POS, PID) AS (SELECT POS, CAST(CONV(SUBSTRING(paramsID, POS * 8 + 1, 8), 16, 10) AS UNSIGNED) FROM pn),
-        rec (ID_RECORD, RN) AS (
-            SELECT ID_RECORD, ROW_NUMBER() OVER (ORDER BY RECORD_TIME, ID_RECORD) FROM RECORDS
-            WHERE ID_ADAPTER = id_adap AND RECORD_TIME BETWEEN fromtim AND totime
-        )
-    SELECT pl.POS, rec.RN, d.PARAM_VALUE
-    FROM rec JOIN DATA d ON d.ID_RECORD = rec.ID_RECORD JOIN pl ON pl.PID = d.ID_PARAMETER
-    ORDER BY rec.RN, pl.POS;
+    SELECT p.POS, rec.RN, d.PARAM_VALUE
+    FROM (SELECT ID_RECORD, ROW_NUMBER() OVER (ORDER BY RECORD_TIME, ID_RECORD) AS RN FROM RECORDS
+          WHERE ID_ADAPTER = id_adap AND RECORD_TIME BETWEEN fromtim AND totime) rec
+    JOIN DATA d ON d.ID_RECORD = rec.ID_RECORD JOIN report_params p ON p.PID = d.ID_PARAMETER
+    ORDER BY rec.RN, p.POS;
 END //
 
--- Gives (parameter position, i, value) from the adapter's latest record in (T(i-1), T(i)], T(i) = _start + i*incr days (whole seconds).
+-- Gives (parameter position, i, value) from the record of each interval (see Report_Records).
 CREATE PROCEDURE Report_Var_Values(IN id_adap INT, IN paramsID TEXT, IN _start DATETIME(6), IN incr DOUBLE, IN cnt INT)
 BEGIN
-    DECLARE step DOUBLE DEFAULT incr * 86400;
-    WITH RECURSIVE
-        pn (POS) AS (
-            SELECT 0 FROM DUAL WHERE LENGTH(paramsID) >= 8
-            UNION ALL
-            SELECT 2 * pn.POS + k.K FROM pn JOIN (SELECT 1 AS K UNION ALL SELECT 2) k WHERE (2 * pn.POS + k.K + 1) * 8 <= LENGTH(paramsID)
-        ),
-        pl (POS, PID) AS (SELECT POS, CAST(CONV(SUBSTRING(paramsID, POS * 8 + 1, 8), 16, 10) AS UNSIGNED) FROM pn),
-        ri (I, ID_RECORD, STATUS, RN) AS (
-            SELECT c.I, c.ID_RECORD, c.STATUS, ROW_NUMBER() OVER (PARTITION BY c.I ORDER BY c.RECORD_TIME DESC, c.ID_RECORD DESC)
-            FROM (SELECT r.ID_RECORD, r.RECORD_TIME, r.STATUS,
-                         CAST(CEIL(TIMESTAMPDIFF(MICROSECOND, _start, r.RECORD_TIME) / 1000000 / step) AS SIGNED) + k.K AS I
-                  FROM RECORDS r JOIN (SELECT -1 AS K UNION ALL SELECT 0 UNION ALL SELECT 1) k
-                  WHERE r.ID_ADAPTER = id_adap
-                    AND r.RECORD_TIME > _start - INTERVAL ROUND(step) SECOND
-                    AND r.RECORD_TIME <= _start + INTERVAL ROUND((cnt - 1) * step) SECOND) c
-            WHERE c.I >= 0 AND c.I < cnt
-              AND c.RECORD_TIME > _start + INTERVAL ROUND((c.I - 1) * step) SECOND
-              AND c.RECORD_TIME <= _start + INTERVAL ROUND(c.I * step) SECOND
-        )
-    SELECT pl.POS, ri.I, d.PARAM_VALUE
-    FROM ri JOIN DATA d ON d.ID_RECORD = ri.ID_RECORD JOIN pl ON pl.PID = d.ID_PARAMETER
-    WHERE ri.RN = 1
-    ORDER BY ri.I, pl.POS;
+    CALL Report_Params(paramsID);
+    CALL Report_Records(id_adap, _start, incr, cnt);
+    SELECT p.POS, rr.I, d.PARAM_VALUE
+    FROM report_records rr JOIN DATA d ON d.ID_RECORD = rr.ID_RECORD JOIN report_params p ON p.PID = d.ID_PARAMETER
+    ORDER BY rr.I, p.POS;
 END //
 
 -- As Report_Var_Values, first giving one (i+1, record id, i, status or -1) row per interval, then the values with i+1.
 CREATE PROCEDURE Report_Var_Values_With_Flags(IN id_adap INT, IN _start DATETIME(6), IN incr DOUBLE, IN cnt INT, IN paramsID TEXT)
 BEGIN
-    DECLARE step DOUBLE DEFAULT incr * 86400;
-    WITH RECURSIVE
-        iv (I) AS (
-            SELECT 0 FROM DUAL WHERE cnt > 0
-            UNION ALL
-            SELECT 2 * iv.I + k.K FROM iv JOIN (SELECT 1 AS K UNION ALL SELECT 2) k WHERE 2 * iv.I + k.K < cnt
-        ),
-        ri (I, ID_RECORD, STATUS, RN) AS (
-            SELECT c.I, c.ID_RECORD, c.STATUS, ROW_NUMBER() OVER (PARTITION BY c.I ORDER BY c.RECORD_TIME DESC, c.ID_RECORD DESC)
-            FROM (SELECT r.ID_RECORD, r.RECORD_TIME, r.STATUS,
-                         CAST(CEIL(TIMESTAMPDIFF(MICROSECOND, _start, r.RECORD_TIME) / 1000000 / step) AS SIGNED) + k.K AS I
-                  FROM RECORDS r JOIN (SELECT -1 AS K UNION ALL SELECT 0 UNION ALL SELECT 1) k
-                  WHERE r.ID_ADAPTER = id_adap
-                    AND r.RECORD_TIME > _start - INTERVAL ROUND(step) SECOND
-                    AND r.RECORD_TIME <= _start + INTERVAL ROUND((cnt - 1) * step) SECOND) c
-            WHERE c.I >= 0 AND c.I < cnt
-              AND c.RECORD_TIME > _start + INTERVAL ROUND((c.I - 1) * step) SECOND
-              AND c.RECORD_TIME <= _start + INTERVAL ROUND(c.I * step) SECOND
-        )
-    SELECT iv.I + 1, ri.ID_RECORD, iv.I, IFNULL(ri.STATUS, -1)
-    FROM iv LEFT JOIN ri ON ri.I = iv.I AND ri.RN = 1
-    ORDER BY iv.I;
-    WITH RECURSIVE
-        pn (POS) AS (
-            SELECT 0 FROM DUAL WHERE LENGTH(paramsID) >= 8
-            UNION ALL
-            SELECT 2 * pn.POS + k.K FROM pn JOIN (SELECT 1 AS K UNION ALL SELECT 2) k WHERE (2 * pn.POS + k.K + 1) * 8 <= LENGTH(paramsID)
-        ),
-        pl (POS, PID) AS (SELECT POS, CAST(CONV(SUBSTRING(paramsID, POS * 8 + 1, 8), 16, 10) AS UNSIGNED) FROM pn),
-        ri (I, ID_RECORD, STATUS, RN) AS (
-            SELECT c.I, c.ID_RECORD, c.STATUS, ROW_NUMBER() OVER (PARTITION BY c.I ORDER BY c.RECORD_TIME DESC, c.ID_RECORD DESC)
-            FROM (SELECT r.ID_RECORD, r.RECORD_TIME, r.STATUS,
-                         CAST(CEIL(TIMESTAMPDIFF(MICROSECOND, _start, r.RECORD_TIME) / 1000000 / step) AS SIGNED) + k.K AS I
-                  FROM RECORDS r JOIN (SELECT -1 AS K UNION ALL SELECT 0 UNION ALL SELECT 1) k
-                  WHERE r.ID_ADAPTER = id_adap
-                    AND r.RECORD_TIME > _start - INTERVAL ROUND(step) SECOND
-                    AND r.RECORD_TIME <= _start + INTERVAL ROUND((cnt - 1) * step) SECOND) c
-            WHERE c.I >= 0 AND c.I < cnt
-              AND c.RECORD_TIME > _start + INTERVAL ROUND((c.I - 1) * step) SECOND
-              AND c.RECORD_TIME <= _start + INTERVAL ROUND(c.I * step) SECOND
-        )
-    SELECT pl.POS, ri.I + 1, d.PARAM_VALUE
-    FROM ri JOIN DATA d ON d.ID_RECORD = ri.ID_RECORD JOIN pl ON pl.PID = d.ID_PARAMETER
-    WHERE ri.RN = 1
-    ORDER BY ri.I, pl.POS;
+    CALL Report_Params(paramsID);
+    CALL Report_Records(id_adap, _start, incr, cnt);
+    SELECT I + 1, ID_RECORD, I, IFNULL(STATUS, -1) FROM report_records ORDER BY I;
+    SELECT p.POS, rr.I + 1, d.PARAM_VALUE
+    FROM report_records rr JOIN DATA d ON d.ID_RECORD = rr.ID_RECORD JOIN report_params p ON p.PID = d.ID_PARAMETER
+    ORDER BY rr.I, p.POS;
 END //
 
 DELIMITER ;
