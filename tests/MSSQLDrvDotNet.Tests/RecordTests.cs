@@ -145,7 +145,6 @@ namespace MSSQLDrvDotNet.Tests
             g.AddRecord(new object[] { T0.AddHours(1).ToOADate(), 17, 0, null, 3, new object[] { 2.5, null }, 4, 9 });
             g.AddRecord(new object[] { T0.AddHours(2), 17, 1, null, 8, new object[] { 7.0, 1 }, 0 });
             g.AddRecord(new object[] { T0.AddHours(3), 17, 1, null, 8, new object[] { 8.0, 3 }, 0 });
-            Assert.True(stg.PendingItems >= 0);
             stg.LogOFF();
             Assert.Equal(0, stg.PendingItems);
 
