@@ -298,11 +298,15 @@ namespace MSSQLDrvDotNet
         private void Execute()
         {
             int curLength = 0;
+            bool terminate = false;
             // Each pass checks the queue size under the lock. If the queue is not empty, the
             // worker drains it in one transaction scope, including commands added during the
             // drain, and then waits for the next signal.
-            while (!FThreadTerminate)
+            while (!terminate)
             {
+                // The stop flag is read before the queue, so what was queued before Terminate is
+                // still drained on this pass.
+                terminate = FThreadTerminate;
                 lock (FQueue)
                 {
                     curLength = FQueue.Count;
@@ -336,11 +340,9 @@ namespace MSSQLDrvDotNet
                         }
                         ts.Complete();
                     }
-                    // Returning here skips the wait, so a stop requested during a batch ends the
-                    // thread as soon as the batch is done.
-                    if (FThreadTerminate) return;
                 }
-                wakeEvent.WaitOne();
+                else if (!terminate)
+                    wakeEvent.WaitOne();
             }
         }
     }
