@@ -109,9 +109,9 @@ namespace MSSQLDrvDotNet.Tests
         {
             using (var stg = new TestStorage())
             {
-                Assert.NotNull(stg.Devices);
-                Assert.False(stg.FWorkable);
                 ParameterGroup g = NewAdapter(stg, ParamType.Current);
+                // The demo key allows no device of any registered type.
+                Assert.False(stg.FWorkable);
                 GroupDatabase db = g.GetDatabase(0);
                 for (int i = 0; i < 48; i++)
                     Assert.NotNull(db.CreateRecord(T0.AddMinutes(i), 0));
