@@ -26,12 +26,20 @@ public static class HostInstall
         Write(AArgs[0], AArgs[1]);
     }
 
+    public const string CounterCLSID = "{5B0E0B64-3F4C-4E8B-9D0A-6C1F2B7A9E01}";
+
+    // The registered device types; Devices cannot be built without them.
+    public static void RegisterDeviceTypes()
+    {
+        using (RegistryKey k = Registry.LocalMachine.CreateSubKey(@"Software\BridaVex\Энергоресурсы\Power devices objects"))
+            k.SetValue("Counter", CounterCLSID);
+    }
+
     public static void Write(string ADir, string APort)
     {
         using (RegistryKey k = Registry.LocalMachine.CreateSubKey(@"Software\НТЦ Zendevio\Энергоресурсы"))
             k.SetValue("InstallDir", ADir);
-        using (RegistryKey k = Registry.LocalMachine.CreateSubKey(@"Software\BridaVex\Энергоресурсы\Power devices objects"))
-            k.SetValue("Counter", "{5B0E0B64-3F4C-4E8B-9D0A-6C1F2B7A9E01}");
+        RegisterDeviceTypes();
         string config = Path.Combine(ADir, "Config");
         Directory.CreateDirectory(Path.Combine(config, "Databases"));
         IniFile ini = new IniFile();

@@ -17,7 +17,7 @@ namespace MSSQLDrvDotNet.Tests
         [InlineData(typeof(StorageFirebird), ServerTypes.Firebird)]
         public void WithoutLicenceLogONIsRefused(Type AClass, ServerTypes AType)
         {
-            TestDb.RegisterDeviceTypes();
+            HostInstall.RegisterDeviceTypes();
             Assert.True(StorageNet.IsExtGuid(AClass.GUID));
             Assert.Equal(AType, StorageNet.DBTypeFromGUID(AClass.GUID.ToString("B")));
             StorageNet drv = (StorageNet)Activator.CreateInstance(AClass);

@@ -18,13 +18,13 @@ namespace MSSQLDrvDotNet.Tests
         {
             using (var stg = new TestStorage())
             {
-                Assert.Equal(ReplSupportResult.OK, stg.CreateDevice("Repl", 3, "Counter", TestDb.CounterCLSID, "desc", "data", out int dev));
+                Assert.Equal(ReplSupportResult.OK, stg.CreateDevice("Repl", 3, "Counter", HostInstall.CounterCLSID, "desc", "data", out int dev));
                 Assert.Equal(ReplSupportResult.OK, stg.EnumDevices_Unbuffered(out List<TDB_DeviceRec> devs));
                 Assert.Equal(("Repl", "Counter"), (devs.Find(d => d.ID == dev).Name, devs.Find(d => d.ID == dev).DevTypeName));
                 Assert.Equal(ReplSupportResult.OK, stg.EnumDevicesFull_Unbuffered(out List<TDB_DeviceFullRec> full));
                 Assert.Equal("desc", full.Find(d => d.ID == dev).DevDesc);
                 Assert.Equal(ReplSupportResult.OK, stg.GetDeviceData(dev, out List<TDB_DeviceFullRec> one));
-                Assert.Equal(("data", TestDb.CounterCLSID), (one[0].DevData, one[0].DevCLSID));
+                Assert.Equal(("data", HostInstall.CounterCLSID), (one[0].DevData, one[0].DevCLSID));
 
                 Assert.Equal(ReplSupportResult.OK, stg.CreateAdapter(dev, "A1", "first", 0, 11, 1, "T", out int a1));
                 int a2 = 20000 + new Random().Next(10000);

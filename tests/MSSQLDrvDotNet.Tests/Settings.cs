@@ -13,18 +13,6 @@ namespace MSSQLDrvDotNet.Tests
     {
         public static string Port => Environment.GetEnvironmentVariable("MSSQLDRV_TEST_PORT") ?? "3306";
 
-        public const string CounterCLSID = "{5B0E0B64-3F4C-4E8B-9D0A-6C1F2B7A9E01}";
-
-        /// <summary>
-        /// The device types that the host's installer registers (stand-in): Devices cannot be built
-        /// without them, since the licence check counts devices per registered type.
-        /// </summary>
-        public static void RegisterDeviceTypes()
-        {
-            using (var k = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"Software\BridaVex\Энергоресурсы\Power devices objects"))
-                k.SetValue("Counter", CounterCLSID);
-        }
-
         public static string Encrypt(string APassword)
         {
             CryptoEngine ce = new CryptoEngine();

@@ -47,7 +47,7 @@ namespace MSSQLDrvDotNet.Tests
             Device d = AStg.Devices.CreateDevice();
             d.Name = AName;
             d.DeviceType = "Counter";
-            d.CLSID = TestDb.CounterCLSID;
+            d.CLSID = HostInstall.CounterCLSID;
             d.Info = "on the wall";
             d.Data = "raw\u0001data";
             Assert.True(d.Update());
@@ -62,7 +62,7 @@ namespace MSSQLDrvDotNet.Tests
                 Device d = NewDevice(stg, Unique("Dev"));
                 Assert.True(d.ID > 0);
                 Device read = new Devices(stg).ByID(d.ID);
-                Assert.Equal((d.Name, "Counter", TestDb.CounterCLSID, "on the wall", "raw\u0001data"),
+                Assert.Equal((d.Name, "Counter", HostInstall.CounterCLSID, "on the wall", "raw\u0001data"),
                     (read.Name, read.DeviceType, read.CLSID, read.Info, read.Data));
 
                 ParameterGroup g = d.ParameterGroups.CreateParameterGroup();
@@ -87,7 +87,7 @@ namespace MSSQLDrvDotNet.Tests
             using (var stg = new TestStorage())
             {
                 int id = 900000 + new Random().Next(90000);
-                Assert.Equal(ReplSupportResult.OK, stg.CreateDeviceWithID(id, "First", 3, "Counter", TestDb.CounterCLSID, "d1", "x1"));
+                Assert.Equal(ReplSupportResult.OK, stg.CreateDeviceWithID(id, "First", 3, "Counter", HostInstall.CounterCLSID, "d1", "x1"));
                 Assert.Equal(ReplSupportResult.OK, stg.CreateDeviceWithID(id, "Second", 3, "Other", "", "d2", "x2"));
                 Device read = new Devices(stg).ByID(id);
                 Assert.Equal(("Second", "Counter", "d2", "x2"), (read.Name, read.DeviceType, read.Info, read.Data));

@@ -17,12 +17,13 @@ namespace MSSQLDrvDotNet.Tests
     {
         static TestStorage()
         {
-            TestDb.RegisterDeviceTypes();
+            HostInstall.RegisterDeviceTypes();
         }
 
         public TestStorage(string ALogin = "admin", string APassword = "")
         {
-            DbConnectionStringBuilder csb = SqlStringBySettings(TestDb.MySqlSettings(), SType, 30);
+            string settings = TestDb.MySqlSettings();
+            DbConnectionStringBuilder csb = SqlStringBySettings(settings, SType, 30);
             IDbConnection conn = CreateConnection(SType, csb.ConnectionString);
             conn.Open();
             Storage = conn;
@@ -34,7 +35,7 @@ namespace MSSQLDrvDotNet.Tests
             AddThread = new TThread(this);
             _login = ALogin;
             _pass = APassword;
-            _settings = TestDb.MySqlSettings();
+            _settings = settings;
         }
 
         public int SessionID => FCurSessionID;
