@@ -66,13 +66,11 @@ namespace MSSQLDrvDotNet
         }
       }
 
-      // The object is built before the storage insert and joins the list only when the insert
-      // succeeds. No licence check runs on this path.
-      NewDev = (Device)CreateItemObj(DeviceID);
-      if (NewDev == null) return RetVal;
-
+      // The object is built after the storage insert, so it reads the stored row, and joins the
+      // list only when the insert succeeds. No licence check runs on this path.
       if (Storage._Device_Add_With_ID(DeviceID, Name, Type_ID, Type_Name, CLSID, Description, Data))
       {
+        NewDev = (Device)CreateItemObj(DeviceID);
         RetVal = ReplSupportResult.OK;
         FList.Add(NewDev, NewDev.ID);
       } 

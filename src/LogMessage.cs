@@ -18,10 +18,10 @@ namespace MSSQLDrvDotNet
                 }
                 else
                 {
-                    object obj2 = this.FStorage.FDevices.FList.ItemByID(this.FRec.ID_Device);
+                    Device obj2 = this.FStorage.Devices.ByID(this.FRec.ID_Device);
                     if (obj2 != null)
                     {
-                        str = obj2.ToString();
+                        str = obj2.Name;
                     }
                     else
                     {

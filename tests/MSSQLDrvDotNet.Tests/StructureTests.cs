@@ -54,6 +54,8 @@ namespace MSSQLDrvDotNet.Tests
             return d;
         }
 
+        static long Count(TestStorage AStg, string AFromWhere) => Convert.ToInt64(AStg.Scalar("select count(*) from " + AFromWhere));
+
         [Fact]
         public void DevicesAreStoredCopiedAndDropped()
         {
@@ -78,6 +80,10 @@ namespace MSSQLDrvDotNet.Tests
                 Assert.True(d.Drop());
                 Assert.Null(new Devices(stg).ByID(d.ID));
                 Assert.Null(stg.CopyDevice(d.ID));
+                // The device's adapters and their parameters go with it.
+                stg.EnumAdapters_Unbuffered(d.ID, out List<TDB_AdapterRec> adapters);
+                Assert.Empty(adapters);
+                Assert.Equal(0L, Count(stg, "ADAPTER_PARAMETERS where ID_ADAPTER = " + g.ID));
             }
         }
 
@@ -88,6 +94,8 @@ namespace MSSQLDrvDotNet.Tests
             {
                 int id = 900000 + new Random().Next(90000);
                 Assert.Equal(ReplSupportResult.OK, stg.CreateDeviceWithID(id, "First", 3, "Counter", HostInstall.CounterCLSID, "d1", "x1"));
+                Device listed = stg.Devices.ByID(id);
+                Assert.Equal(("First", "Counter", "d1"), (listed.Name, listed.DeviceType, listed.Info));
                 Assert.Equal(ReplSupportResult.OK, stg.CreateDeviceWithID(id, "Second", 3, "Other", "", "d2", "x2"));
                 Device read = new Devices(stg).ByID(id);
                 Assert.Equal(("Second", "Counter", "d2", "x2"), (read.Name, read.DeviceType, read.Info, read.Data));
@@ -113,8 +121,10 @@ namespace MSSQLDrvDotNet.Tests
                 ParameterGroup read = fresh.ByIdentifier(77);
                 Assert.Equal((g.ID, "Feeder", "main line", 4), (read.ID, read.Name, read.Info, read.Order));
 
+                g.Parameters.CreateParameter();
                 Assert.True(g.Drop());
                 Assert.Null(new Device(stg, stg.Devices, d.ID).ParameterGroups.ByID(g.ID));
+                Assert.Equal(0L, Count(stg, "ADAPTER_PARAMETERS where ID_ADAPTER = " + g.ID));
             }
         }
 
@@ -215,6 +225,7 @@ namespace MSSQLDrvDotNet.Tests
                 Assert.Equal("Act", new Job(stg, jobID).Actions.ByID(jobID + 1).Name);
                 Assert.Equal(ReplSupportResult.Object_or_Parent_not_Exists, stg.CreateActionWithID(jobID + 2, -5, -1, "Act", 3, true, "d", -1));
                 Assert.True(j.Drop());
+                Assert.Equal(0L, Count(stg, "ACTIONS where ID_JOB = " + j.ID));
             }
         }
 
@@ -273,6 +284,9 @@ namespace MSSQLDrvDotNet.Tests
 
                 Assert.Equal(1, stg.DropGroup(root.GroupID));
                 Assert.Equal(0, stg.GetGroupInfo(root.GroupID, out _));
+                // The whole subtree goes with it, the copy under leaf2 included.
+                Assert.Equal(0, stg.GetGroupInfo(copy, out _));
+                Assert.Equal(0, stg.GetGroupDevices(root.GroupID, out _));
             }
         }
 
@@ -289,11 +303,13 @@ namespace MSSQLDrvDotNet.Tests
         {
             DateTime since = DateTime.Now.AddMinutes(-1);
             int session, device;
+            string deviceName;
             using (var stg = new TestStorage())
             {
                 session = stg.SessionID;
                 Device d = NewDevice(stg, Unique("Dev"));
                 device = d.ID;
+                deviceName = d.Name;
                 Assert.True(stg.Log.CreateLogMessage("Started", "", DateTime.Now));
                 Assert.True(d.Log.CreateLogMessage("Polled", "", DateTime.Now.AddSeconds(1)));
                 LogSession s = FindSession(stg, since, session);
@@ -311,6 +327,8 @@ namespace MSSQLDrvDotNet.Tests
                 LogSession s = FindSession(stg, since, session);
                 Assert.True(s.IsSessionFinished);
                 Assert.False(s.Active);
+                // The device's name, also before the device list is read; '' for the storage's own messages.
+                Assert.Equal((deviceName, ""), (s.Messages.ByIndex(1).DeviceName, s.Messages.ByIndex(0).DeviceName));
 
                 // ClearLog removes only the given device's messages.
                 Assert.True(stg.ClearLog(device, since, DateTime.Now.AddMinutes(1)));
@@ -321,12 +339,17 @@ namespace MSSQLDrvDotNet.Tests
                 while (snap.ByIndex(index).ID != session) index++;
                 snap.DeleteSession(index);
                 Assert.True(new LogSession(stg, session).IsDeleted);
+                Assert.Equal(0L, Count(stg, "LOG where ID_SESSION = " + session));
                 // DropLog removes the finished sessions and keeps the active ones.
                 Assert.True(stg.DropLog());
                 LogSessions left = stg.MakeSnapShot(since);
                 Assert.NotNull(FindSession(stg, since, stg.SessionID));
                 for (int i = 0; i < left.Count; i++)
                     Assert.True(left.ByIndex(i).Active);
+                // A negative device clears the messages stored without a device.
+                Assert.True(stg.Log.CreateLogMessage("Own", "", DateTime.Now));
+                Assert.True(stg.ClearLog(-1, since, DateTime.Now.AddMinutes(1)));
+                Assert.Equal(0L, Count(stg, "LOG where ID_SESSION = " + stg.SessionID));
             }
         }
 
