@@ -116,10 +116,17 @@ namespace MSSQLDrvDotNet {
 		public TParameterRec GetParamRec(int AParamIdx) {
 			return FParameters[AParamIdx];
 		}
+		/// <summary>
+		/// Возвращает количество целых интервалов расчета от начала запроса до заданного времени.
+		/// Считается в тиках: через дни в double целое число шагов выходит чуть меньше целого и теряется при отсечении
+		/// </summary>
+		int _Steps(DateTime ATime) {
+			return (int)((ATime - StartTime).Ticks / TimeSpan.FromDays(TimeInc).Ticks);
+		}
 		int PrepareCalcArrays(ref List<TimeInterval> FTimes, ref List<TParameterRec> FParams) {
 			FTimes.Clear();
 			FParams.Clear();
-			int Result = (int)Math.Truncate((FinishTime.ToOADate() - StartTime.ToOADate()) / TimeInc + _OneSec);
+			int Result = _Steps(FinishTime);
 			FStatuses.Clear();
 			ParamEnhValue V;
 			for (int I = 0; I < Result; I++) {    //Вычисление количества интервалов запроса по времени и заполнение массива значений параметров
@@ -194,7 +201,7 @@ namespace MSSQLDrvDotNet {
 			if (res) {
 				for (int I = 0; I < ATimes.Count; I++) {
 					DateTime TS = ATimes[I].Finish;
-					int dst = (int)Math.Truncate((TS.ToOADate() - StartTime.ToOADate()) / TimeInc);
+					int dst = _Steps(TS);
 					if (dst >= 0 && dst < RecordCnt) {
 						for (int J = 0; J < ParamCount; J++) {
 							ParamEnhValue V = AParams[J].Values[dst];
@@ -227,7 +234,7 @@ namespace MSSQLDrvDotNet {
 			NullValue.Value = 0;
 			NullValue.IsNull = 1;
 			FFinishTime = FFinishTime.AddDays(TimeInc);
-			RecordCnt = (int)Math.Truncate((FinishTime.ToOADate() - StartTime.ToOADate()) / TimeInc + _OneSec);
+			RecordCnt = _Steps(FinishTime);
 			for (int i = 0; i < ParamCount; i++) {
 				TParameterRec rec;
 				rec.ID_Param = FParameters[i].ID_Param;
@@ -296,7 +303,7 @@ namespace MSSQLDrvDotNet {
 			int RecordCnt = PrepareCalcArrays(ref NTimes, ref NList);
 			bool res = Storage._Get_Report_VarValues(this.FAdapterID, this.FStartTime, this.TimeInc, RecordCnt, false, ref NList);
 			for (int i = 0; i < NTimes.Count; i++) {
-				int dst = (int)Math.Truncate((NTimes[i].Start.ToOADate() - StartTime.ToOADate()) / this.TimeInc + _OneSec);
+				int dst = _Steps(NTimes[i].Start);
 				if (dst < 0 || dst >= RecordCnt) continue;
 				for (int j = 0; j < NList.Count; j++) {
 					PVal = NList[j].Values[dst];
@@ -326,20 +333,23 @@ namespace MSSQLDrvDotNet {
 			List<TimeInterval> NTimes = new List<TimeInterval>();
 			List<TParameterRec> NList = new List<TParameterRec>();
 			int RecordCnt = PrepareCalcArrays(ref NTimes, ref NList);
+			List<TimeInterval> QTimes = new List<TimeInterval>();
+			List<TParameterRec> QList = new List<TParameterRec>(); // значения запроса, а NList накапливает суммы интервалов
+			PrepareCalcArrays(ref QTimes, ref QList);
 			int[,] NIdx = new int[ParamCount, RecordCnt];
 			for (int i = 0; i < ParamCount; i++) {
 				for (int j = 0; j < RecordCnt; j++) NIdx[i, j] = 0;
 			}
-			bool res = Storage._Get_Report_VarValues(this.FAdapterID, this.FStartTime, this.TimeInc, RecordCnt, false, ref NList);
+			bool res = Storage._Get_Report_VarValues(this.FAdapterID, this.FStartTime, this.TimeInc, RecordCnt, false, ref QList);
 
 			if (res) {
 				for (int i = 0; i < RecordCnt; i++) {
 					DateTime FDate = NTimes[i].Start;
-					int dst = (int)Math.Truncate((FDate.ToOADate() - StartTime.ToOADate()) / this.TimeInc + _OneSec);
-					int dst2 = (int)Math.Truncate((FDate.ToOADate() - StartTime.ToOADate() - _OneSec) / this.TimeInc + _OneSec);
+					int dst = _Steps(FDate);
+					int dst2 = _Steps(FDate.AddDays(-_OneSec));
 					if (dst >= 0 && dst < RecordCnt) {
 						for (int j = 0; j < NList.Count; j++) {
-							PNValue = NList[j].Values[i];
+							PNValue = QList[j].Values[i];
 							if (PNValue.IsNull == 1) continue;
 							PVal = NList[j].Values[dst];
 							if (PVal.IsNull == 1) FQVal = 0.0; else FQVal = PVal.Value;
@@ -352,7 +362,7 @@ namespace MSSQLDrvDotNet {
 					}
 					if (dst != dst2 && dst2 >= 0 && dst2 < RecordCnt) {
 						for (int j = 0; j < NList.Count; j++) {
-							PNValue = NList[j].Values[i];
+							PNValue = QList[j].Values[i];
 							if (PNValue.IsNull == 1) continue;
 							PVal = NList[j].Values[dst2];
 							if (PVal.IsNull == 1) FQVal = 0.0; else FQVal = PVal.Value;

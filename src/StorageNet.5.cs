@@ -148,7 +148,7 @@ namespace MSSQLDrvDotNet
         /// <summary>
         /// Builds a report series for a parameter list over a time range. The requested kind
         /// (value, value at begin, delta, average, OR, sum) picks which ReportQueryHelper method
-        /// fills the result, and a failed query ends with a null value list.
+        /// fills the result, and a failed query ends with an empty report.
         /// </summary>
         public ReportValues GetVarValues(int ADeviceID, int AAdapterID, List<int> AParamList,
             RptVarType AVarType, DateTime ATimeStart, DateTime ATimeFinish, double ATimeInc)
@@ -187,8 +187,8 @@ namespace MSSQLDrvDotNet
                 }
             }
             // Times are dropped whenever there are no values. For example, a failed average query
-            // leaves Values null, so Times is cleared too and an empty report is built.
-            if (res.Values == null || res.Values.Count == 0) res.Times = null;
+            // leaves Values null, so both lists are emptied and an empty report is built.
+            if (res.Values == null || res.Values.Count == 0) { res.Times = new List<TimeInterval>(); res.Values = new List<TParameterRec>(); }
             return _CreateReportValues(res);
         }
 

@@ -57,6 +57,7 @@ namespace MSSQLDrvDotNet.Tests
                 Assert.Null(db.GetRecordByDate(T0.AddMinutes(30), true));
                 Assert.Equal(r2.ID, db.GetRecordByDate(T0.AddMinutes(30), false).ID);
 
+                Assert.True(r1.ParamValues.SetParamValue(p0, 0.5, 5));
                 Assert.True(r2.ParamValues.SetParamValue(p0, 1.5, 15));
                 Assert.True(r2.ParamValues.SetParamValue(p1, 2.5, 25));
                 Assert.True(r3.ParamValues.SetParamValue(p0, 1.5, 15));
@@ -82,6 +83,8 @@ namespace MSSQLDrvDotNet.Tests
                 g.DropRecords(0, 0);
                 Assert.Equal(0, db.RecordCount);
                 Assert.Null(db.GetFirstRecord());
+                // The dropped records' values go with them.
+                Assert.Equal(0L, Convert.ToInt64(stg.Scalar("select count(*) from DATA where ID_PARAMETER in (" + p0 + ", " + p1 + ")")));
             }
         }
 
@@ -215,12 +218,29 @@ namespace MSSQLDrvDotNet.Tests
                 // ValuesSum accumulates the interval values.
                 Assert.Equal(new double?[] { 2, 6, 7 }, Series(Report(RptVarType.ValuesSum), 0, 3));
                 Assert.Equal(new double?[] { 2, 4, 1 }, Series(Report(RptVarType.OR), 0, 3));
-                ReportValues avg = Report(RptVarType.Average);
-                Assert.Equal(3, avg.IntervalCount);
-                Assert.Equal(3, Array.FindAll(Series(avg, 0, 3), v => v.HasValue).Length);
+                // Average: the mean of what falls in each interval, each value in its own interval only.
+                Assert.Equal(new double?[] { 2, 4, 1 }, Series(Report(RptVarType.Average), 0, 3));
 
                 ReportValues none = stg.GetVarValues(0, g.ID, ids, RptVarType.Value, T0.AddDays(10), T0.AddDays(12), 1);
                 Assert.Equal(new double?[] { null, null }, Series(none, 0, 2));
+
+                // A kind with no case and a missing parameter list give an empty report.
+                ReportValues derivative = Report(RptVarType.Derivative);
+                Assert.Equal((0, 0), (derivative.IntervalCount, derivative.ParamCount));
+                Assert.Equal(0, stg.GetVarValues(0, g.ID, null, RptVarType.Value, T0, T0.AddDays(3), 1).IntervalCount);
+
+                // Hourly steps: four whole hours give four intervals of every kind, each value in its own.
+                ParameterGroup hg = NewAdapter(stg, ParamType.Current);
+                int ph = hg.Parameters.ByIndex(0).ID;
+                for (int i = 1; i <= 4; i++)
+                    hg.GetDatabase(0).CreateRecord(T0.AddHours(i), 0).ParamValues.SetParamValue(ph, i, i);
+                ReportValues Hourly(RptVarType AType) => stg.GetVarValues(0, hg.ID, new List<int> { ph }, AType, T0, T0.AddHours(4), 1 / 24.0);
+                foreach (RptVarType t in new[] { RptVarType.Value, RptVarType.ValueAtBegin, RptVarType.Delta, RptVarType.Average, RptVarType.OR, RptVarType.ValuesSum })
+                    Assert.Equal(4, Hourly(t).IntervalCount);
+                Assert.Equal(new double?[] { 1, 2, 3, 4 }, Series(Hourly(RptVarType.Value), 0, 4));
+                Assert.Equal(new double?[] { 1, 3, 6, 10 }, Series(Hourly(RptVarType.ValuesSum), 0, 4));
+                Assert.Equal(new double?[] { 1, 2, 3, 4 }, Series(Hourly(RptVarType.OR), 0, 4));
+                Assert.Equal(new double?[] { 1, 2, 3, 4 }, Series(Hourly(RptVarType.Average), 0, 4));
             }
         }
 
