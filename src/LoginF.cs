@@ -118,9 +118,11 @@ namespace MSSQLDrvDotNet
 
     private void data_bases_box_KeyPress(object sender, KeyPressEventArgs e)
     {
-      // Every key is replaced with char 0, so typing is discarded and a database can be picked
-      // only from the list.
+      // Every key is replaced with char 0 and marked handled (Mono's box would still take char 0
+      // and drop its selection), so typing is discarded and a database can be picked only from
+      // the list.
       e.KeyChar = (char)( 0);
+      e.Handled = true;
     }
 
     public Int32 GetDBIndex()

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using MSSQLDrvDotNet;
 using Xunit;
@@ -11,6 +12,13 @@ namespace MSSQLDrvDotNet.Tests
     public class LoginFTests
     {
         static string[] Users(LoginF AForm) => ((ComboBox)AForm.Controls["usernameTextBox"]).Items.Cast<string>().ToArray();
+
+        /// <summary>Hands a typed character to the control as the window system does (WM_CHAR).</summary>
+        static void Type(Control AControl, char AKey)
+        {
+            object[] args = { Message.Create(AControl.Handle, 0x0102, (IntPtr)AKey, IntPtr.Zero) };
+            typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(AControl, args);
+        }
 
         [Fact]
         public void TheDialogListsTheDatabasesAndTheChosenDatabasesUsers()
@@ -26,6 +34,9 @@ namespace MSSQLDrvDotNet.Tests
                     f.data_bases_box.SelectedIndex = 1;
                     Assert.Equal(1, f.GetDBIndex());
                     Assert.Equal("operator", f.GetUser());
+                    // A key typed into the database box is discarded and the chosen database stays.
+                    Type(f.data_bases_box, 'x');
+                    Assert.Equal((1, HostInstall.Names[1]), (f.GetDBIndex(), f.data_bases_box.Text));
                     Assert.Contains("admin", Users(f));
                     f.Controls["usernameTextBox"].Text = " admin ";
                     f.passwordTextBox.Text = " pw ";
