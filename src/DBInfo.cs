@@ -418,9 +418,9 @@ namespace MSSQLDrvDotNet
         {
             try
             {
-                if (Directory.Exists(configDir + "\\DATABASES\\") == false)
-                    Directory.CreateDirectory(configDir + "\\DATABASES\\");
-                File.WriteAllText(configDir + "\\DATABASES\\" + this.id,settings , Encoding.GetEncoding("windows-1251"));
+                if (Directory.Exists(configDir + "\\Databases\\") == false)
+                    Directory.CreateDirectory(configDir + "\\Databases\\");
+                File.WriteAllText(configDir + "\\Databases\\" + this.id,settings , Encoding.GetEncoding("windows-1251"));
             }
             catch
             {
@@ -508,7 +508,7 @@ namespace MSSQLDrvDotNet
                 if (ikey != null)
                     section_Databases.RemoveKey(ikey);
                 // Удаляем файл настроек
-                File.Delete(configDir + "\\DATABASES\\" + this.id);
+                File.Delete(configDir + "\\Databases\\" + this.id);
             }
             file.Save(ini_file_path);
 

@@ -86,6 +86,9 @@ namespace MSSQLDrvDotNet.Tests
 
                 Assert.True(db.Remove_in_ini());
                 Assert.DoesNotContain(db.id, File.ReadAllText(inst.Ini));
+                // Saving, reading and removing meet in the installation's one settings folder.
+                Assert.False(File.Exists(inst.SettingsFile(db.id)));
+                Assert.Equal(new[] { "Databases" }, Directory.GetDirectories(Path.GetDirectoryName(inst.Ini)).Select(Path.GetFileName));
                 Assert.Equal(HostInstall.Ids, DBInfo.enumAvalDBs().Select(d => d.id));
                 Assert.False(db.Remove_in_ini());
             }
