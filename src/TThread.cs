@@ -301,7 +301,7 @@ namespace MSSQLDrvDotNet
             bool terminate = false;
             // Each pass checks the queue size under the lock. If the queue is not empty, the
             // worker drains it in one transaction scope, including commands added during the
-            // drain, and then waits for the next signal.
+            // drain; only a pass that finds the queue empty waits for the next signal.
             while (!terminate)
             {
                 // The stop flag is read before the queue, so what was queued before Terminate is
