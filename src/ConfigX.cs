@@ -197,7 +197,8 @@ namespace MSSQLDrvDotNet
         if (nPortNumber.Value == 0 || String.IsNullOrEmpty(nPortNumber.Text))
           nPortNumber.Value = GetPortNumber();
 
-        m = Regex.Match(s, @"(\bUserName=(?<user>\w*\b)){1}", RegexOptions.IgnoreCase);
+        // The user name runs to the end of its line, so "DOMAIN\user.name" stays whole.
+        m = Regex.Match(s, @"(\bUserName=(?<user>[^\r\n]*)){1}", RegexOptions.IgnoreCase);
         tbUser.Text = m.Groups["user"].ToString();
 
         m = Regex.Match(s, @"(\bAutorizationType=(?<auth>\w*\b)){1}", RegexOptions.IgnoreCase);
@@ -205,12 +206,13 @@ namespace MSSQLDrvDotNet
         cbWinAuth.Checked = (m.Groups["auth"].Success && m.Groups["auth"].Value == "1");
 
         // The password is cut out by position: from after the 9 characters of "Password=" up to
-        // the next '\r'. This keeps any character the cipher text contains. With no Password key,
-        // or a failed decryption, the box keeps its previous text.
+        // the CRLF that starts the next "Key=" line. This keeps any character the cipher text
+        // contains, a lone '\r' too. With no Password key, or a failed decryption, the box keeps
+        // its previous text.
         m = Regex.Match(s, @"\bPassword=", RegexOptions.IgnoreCase);
         if (m.Length > 0)
         {
-          char[] crchars = s.Substring(m.Index + 9, s.Substring(m.Index + 9).IndexOf('\r')).ToCharArray();
+          char[] crchars = s.Substring(m.Index + 9, Regex.Match(s.Substring(m.Index + 9), @"\r\n\w+=").Index).ToCharArray();
           byte[] bytes = Encoding.Default.GetBytes(crchars);
           CryptoEngine ce = new CryptoEngine();
           ce.CryptedBytes = bytes;

@@ -133,7 +133,7 @@ namespace MSSQLDrvDotNet
         public byte[] EncryptionBytesKey
         {
             get {
-                return Encoding.Default.GetBytes(m_sEncryptionKeyAscii.ToCharArray());
+                return m_sEncryptionBytes;
             }
             set {
                 m_sEncryptionKeyAscii = new string(Encoding.Default.GetChars(value));
@@ -154,7 +154,7 @@ namespace MSSQLDrvDotNet
                     m_sEncryptionKey = value;
                     Encoding ascii = Encoding.ASCII;
                     Encoding unico = Encoding.Unicode;
-                    byte[] tBytes = m_sEncryptionBytes;
+                    byte[] tBytes = Encoding.Default.GetBytes(value);
                     char[] tchars = new char[ascii.GetCharCount(tBytes, 0, tBytes.Length)];
                     Encoding.Default.GetChars(tBytes, 0, tBytes.Length, tchars, 0);
                     m_sEncryptionKeyAscii = new String(tchars);

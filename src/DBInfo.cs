@@ -56,12 +56,14 @@ namespace MSSQLDrvDotNet
         }
         public static string get_com_object_name_by_CLSID(string CLSID)
         {
-            RegistryKey CRoot, icr;
-            CRoot = Registry.ClassesRoot.OpenSubKey("CLSID");
-            icr = CRoot.OpenSubKey(CLSID);
-            RegistryKey rk_progID = icr.OpenSubKey("ProgId");
-            string progID = rk_progID.GetValue("").ToString();
-            return progID;
+            // An unregistered class, or one without a ProgId key, gives "".
+            using (RegistryKey CRoot = Registry.ClassesRoot.OpenSubKey("CLSID"))
+            using (RegistryKey icr = CRoot?.OpenSubKey(CLSID))
+            using (RegistryKey rk_progID = icr?.OpenSubKey("ProgId"))
+            {
+                string progID = Convert.ToString(rk_progID?.GetValue(""));
+                return progID;
+            }
         }
         public static object get_com_object_by_CLSID(string CLSID)
         {
@@ -296,7 +298,8 @@ namespace MSSQLDrvDotNet
                     SortedList<int,string> base_record = new SortedList<int, string>();
                     base_record.Add(i,line_i);
                     i++;
-                    line_i = source[i];
+                    // A header on the last line ends its record with no lines.
+                    line_i = i < source.Count ? source[i] : "";
                     while (!Regex.Match(line_i, @"^(\[)?\{").Success)
                     {
                         if (String.Equals(line_i, "") == false)
@@ -402,8 +405,8 @@ namespace MSSQLDrvDotNet
             // инсталлирован:
             if (rk != null)
             {
-                program_Path = rk.GetValue("InstallDir").ToString();
-                if(Regex.Match(program_Path,@"[\\/]$").Success == false)
+                program_Path = Convert.ToString(rk.GetValue("InstallDir"));
+                if(program_Path != "" && Regex.Match(program_Path,@"[\\/]$").Success == false)
                     program_Path += "\\";
                 rk.Close();
             }

@@ -25,12 +25,13 @@ namespace MSSQLDrvDotNet
     {
       InitializeComponent();
       // Order matters. _rec must be set before the list is filled. Setting SelectedIndex fires the
-      // selection handler, which connects and loads users. The login argument is assigned last, so
-      // it replaces the record's last login.
+      // selection handler, which connects and loads users. A login argument is assigned last, so
+      // it replaces the record's last login; an empty one keeps it.
       _rec = Rec;
       fill_login_form();
       data_bases_box.SelectedIndex = index;
-      usernameTextBox.Text = login;
+      if (login != "")
+        usernameTextBox.Text = login;
     }
 
     private void fill_login_form()

@@ -22,8 +22,8 @@ namespace MSSQLDrvDotNet
         public override string Name { get => FName; set => FName = value; }
 
         /// <summary>
-        /// On a failed read every field is reset to empty and Permission is set to Administrator;
-        /// the helper's outcome is returned.
+        /// On a failed read every field is reset to empty and Permission is set to User, the
+        /// lowest level; the helper's outcome is returned.
         /// </summary>
         public override bool Refresh()
         {
@@ -41,7 +41,7 @@ namespace MSSQLDrvDotNet
             {
                 FLogin = "";
                 FPassword = "";
-                FPermission = UserPermission.Administrator;
+                FPermission = UserPermission.User;
                 FInfo = "";
                 FName = "";
             }

@@ -479,10 +479,10 @@ namespace MSSQLDrvDotNet
             }
             else
             {
-                m = Regex.Match(setting, "(\\bUserName=(?<user>\\w*\\b)){1}", RegexOptions.IgnoreCase);
+                m = Regex.Match(setting, "(\\bUserName=(?<user>[^\\r\\n]*)){1}", RegexOptions.IgnoreCase);
                 userName = m.Groups["user"].ToString();
                 m = Regex.Match(setting, "\\bPassword=", RegexOptions.IgnoreCase);
-                char[] passCrypt = setting.Substring(m.Index + 9, setting.Substring(m.Index + 9).IndexOf('\r')).ToCharArray();
+                char[] passCrypt = setting.Substring(m.Index + 9, Regex.Match(setting.Substring(m.Index + 9), "\\r\\n\\w+=").Index).ToCharArray();
                 byte[] bytesCrypt = Encoding.Default.GetBytes(passCrypt);
                 CryptoEngine ce = new CryptoEngine();
                 ce.CryptedBytes = bytesCrypt;

@@ -19,8 +19,9 @@ namespace MSSQLDrvDotNet.Tests
         }
 
         [Theory]
-        // MySQL ends with the Compression line; the password goes through the cipher.
-        [InlineData(ServerTypes.MySQL, "ServerName=db.local\r\nPortNumber=3307\r\nUserName=drv\r\nPassword={pw}\r\nDBName=power\r\nAutorizationType=0\r\nCompression=1", null)]
+        // MySQL ends with the Compression line; the password goes through the cipher, and the user
+        // name keeps its domain, dot and hyphen.
+        [InlineData(ServerTypes.MySQL, "ServerName=db.local\r\nPortNumber=3307\r\nUserName=CORP\\drv.op-1\r\nPassword={pw}\r\nDBName=power\r\nAutorizationType=0\r\nCompression=1", null)]
         // Firebird's DBName runs up to CRLF, backslashes and spaces included.
         [InlineData(ServerTypes.Firebird, "ServerName=fb\r\nPortNumber=3051\r\nUserName=SYSDBA\r\nPassword={pw}\r\nDBName=C:\\Data\\my base.fdb\r\nAutorizationType=0\r\n", null)]
         // A zero or missing port becomes the type's default.
@@ -30,13 +31,16 @@ namespace MSSQLDrvDotNet.Tests
             "ServerName=srv\r\nPortNumber=1433\r\nUserName=sa\r\nPassword={pw}\r\nDBName=base\r\nAutorizationType=1\r\n")]
         public void SettingsAreWrittenAsRead(ServerTypes AType, string AText, string AWritten)
         {
-            string pw = TestDb.Encrypt("s3cret");
+            // The cipher text holds a '\r', which the password is read past.
+            string plain = TestDb.CrPassword;
+            string pw = TestDb.Encrypt(plain);
+            Assert.Contains("\r", pw);
             string text = AText.Replace("{pw}", pw);
             using (ConfigX cx = new ConfigX(AType))
             {
                 cx.Settings = text;
                 Assert.False(cx.IsChanged);
-                Assert.Equal("s3cret", cx.Controls["tbPassword"].Text);
+                Assert.Equal(plain, cx.Controls["tbPassword"].Text);
                 Assert.Equal(AWritten == null ? text : AWritten.Replace("{pw}", pw), cx.Settings);
                 cx.Controls["tbDBName"].Text = "other";
                 Assert.True(cx.IsChanged);

@@ -21,6 +21,9 @@ namespace MSSQLDrvDotNet.Tests
             return Encoding.Default.GetString(ce.CryptedBytes);
         }
 
+        /// <summary>A password whose cipher text holds a '\r' (its third byte).</summary>
+        public const string CrPassword = "s3nret";
+
         public static string MySqlSettings(string APassword = "drv", string ACompression = "0")
         {
             return "ServerName=127.0.0.1\r\nPortNumber=" + Port + "\r\nUserName=drv\r\nPassword=" + Encrypt(APassword) +
@@ -42,6 +45,10 @@ namespace MSSQLDrvDotNet.Tests
                 conn.Open();
                 Assert.Equal(ConnectionState.Open, conn.State);
             }
+            // A user name with a domain, a dot and a hyphen, and a cipher text with a '\r', are read whole.
+            string pw = TestDb.CrPassword;
+            csb = StorageNet.SqlStringBySettings(TestDb.MySqlSettings(pw).Replace("UserName=drv", "UserName=CORP\\drv.op-1"), ServerTypes.MySQL);
+            Assert.Equal(("CORP\\drv.op-1", pw), (csb["user id"], csb["password"]));
         }
     }
 }

@@ -36,7 +36,8 @@ namespace MSSQLDrvDotNet.Tests
                 Assert.Equal(("Chief", "other", UserPermission.User), (again.Name, again.Password, again.Permission));
 
                 Assert.True(u.Drop());
-                Assert.Equal("", u.Login);
+                // A user that can no longer be read keeps no rights.
+                Assert.Equal(("", UserPermission.User), (u.Login, u.Permission));
                 Assert.Null(new Users(stg).ByLogin(login));
                 Assert.Null(stg.Users.ByLogin("nobody-" + login));
             }
