@@ -117,7 +117,7 @@ namespace MSSQLDrvDotNet
             }
             else
             {
-                flag = this.FStorage._Cur_Record_GetValues(this.FRecordID, out ret);
+                flag = this.FStorage._Cur_Record_GetValues(this.FAdapterID, out ret);
             }
             if (flag)
             {

@@ -109,7 +109,7 @@ namespace MSSQLDrvDotNet
         public DatabaseRecord GetLastRecordByParamValue(int ParamIndex, double Value)
         {
             DatabaseRecord local2;
-            if ((ParamIndex < 0) || (ParamIndex >= this.FParameters.Count))
+            if ((this.FParameters == null) || (ParamIndex < 0) || (ParamIndex >= this.FParameters.Count))
             {
                 return null;
             }

@@ -73,7 +73,7 @@ namespace MSSQLDrvDotNet {
 			foreach (int ID in IDParams) {
 				TParameterRec PM = new TParameterRec();
 				PM.ID_Param = ID;
-				PM.Values = null;
+				PM.Values = new List<ParamEnhValue>();
 				FParameters.Add(PM);
 			}
 		}
@@ -154,6 +154,10 @@ namespace MSSQLDrvDotNet {
 		public int AddRecord(DateTime ARecTime, int ARecStatus) {
 			FTimes.Add(ARecTime);
 			FStatuses.Add(ARecStatus);
+			ParamEnhValue V;    // значения новой записи - NULL, пока их не задаст SetParamValue
+			V.Value = 0;
+			V.IsNull = 1;
+			foreach (TParameterRec PM in FParameters) PM.Values.Add(V);
 			return FTimes.Count - 1; // индекс записи
 		}
 		///  <summary>
@@ -233,6 +237,7 @@ namespace MSSQLDrvDotNet {
 			ParamEnhValue FQVal, FVal1, V, NullValue;
 			NullValue.Value = 0;
 			NullValue.IsNull = 1;
+			DateTime Finish = FFinishTime;    // запрос ведется на интервал дальше, время окончания восстанавливается после него
 			FFinishTime = FFinishTime.AddDays(TimeInc);
 			RecordCnt = _Steps(FinishTime);
 			for (int i = 0; i < ParamCount; i++) {
@@ -247,6 +252,7 @@ namespace MSSQLDrvDotNet {
 				NList.Add(rec);
 			}
 			bool res = GetVarValuesWithFlags(true, out NTimes, out FQueryList, out RIdxArr);
+			FFinishTime = Finish;
 			if (!res) return res;
 			if (FQueryList.Count > 0) {    //Получение информации о параметрах - идентификаторах записей
 				FIntegral = new List<bool>();
@@ -267,8 +273,8 @@ namespace MSSQLDrvDotNet {
 			for (int i = 0; i < PNum; i++) {
 				for (int ii = 0; ii <= KLen - 2; ii++) {
 					dst = RIdxArr[ii + 1];
-					if (dst < 0) continue;
-					V = NList[i].Values[dst]; //V - текущее значение результата - хранится в расписании под 1-ым ключем записи
+					if (dst < 0 || RIdxArr[ii] < 0) continue;
+					V = NList[i].Values[RIdxArr[ii]]; //V - текущее значение результата - хранится в расписании под 1-ым ключем записи
 					FQVal = FQueryList[i].Values[ii + 1];
 					if ((FQVal.IsNull == 0) && (FStatuses[ii + 1] != -1) && ((FStatuses[ii + 1] & 2) != 0)) {
 						NList[i].Values[dst] = NullValue;

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
+using System.Runtime.InteropServices;
 using System.Transactions;
 #endregion
 namespace MSSQLDrvDotNet {
@@ -11,6 +12,8 @@ namespace MSSQLDrvDotNet {
 	public class ReportParam {
 		int FID;
 		List<ParamEnhValue> FValues;
+		// Массив, отданный через AllValues: закреплен в памяти до следующего чтения или до уничтожения объекта
+		GCHandle FAllValues;
 		/// <summary>
 		/// Создает параметры одного прибора по записи - результату запроса
 		/// </summary>
@@ -32,14 +35,17 @@ namespace MSSQLDrvDotNet {
 						Writer.Write(V.IsNull);
 					}
 					IntPtr Result;
-					fixed (void* P = Stream.ToArray()) {
-						Result = new IntPtr(P);
-					}
+					if (FAllValues.IsAllocated) FAllValues.Free();
+					FAllValues = GCHandle.Alloc(Stream.ToArray(), GCHandleType.Pinned);
+					Result = FAllValues.AddrOfPinnedObject();
 					return Result.ToInt32();
 				} else {
 					return 0;
 				}
 			}
+		}
+		~ReportParam() {
+			if (FAllValues.IsAllocated) FAllValues.Free();
 		}
 		/// <summary>
 		/// Количество значений (количество интервалов расчета) у параметра

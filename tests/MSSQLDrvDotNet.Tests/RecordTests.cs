@@ -221,6 +221,12 @@ namespace MSSQLDrvDotNet.Tests
                 // Average: the mean of what falls in each interval, each value in its own interval only.
                 Assert.Equal(new double?[] { 2, 4, 1 }, Series(Report(RptVarType.Average), 0, 3));
 
+                // A record added to a query takes values for each of its parameters.
+                var query = new ReportQueryHelper(stg, 0, g.ID, 0, T0, T0.AddDays(3), 1, ids);
+                int added = query.AddRecord(T0, 0);
+                query.SetParamValue(1, added, new ParamEnhValue { Value = 7, IsNull = 0 });
+                Assert.Equal((7.0, (short)1), (query.GetParamValue(1, added).Value, query.GetParamValue(0, added).IsNull));
+
                 ReportValues none = stg.GetVarValues(0, g.ID, ids, RptVarType.Value, T0.AddDays(10), T0.AddDays(12), 1);
                 Assert.Equal(new double?[] { null, null }, Series(none, 0, 2));
 

@@ -58,6 +58,13 @@ namespace MSSQLDrvDotNet.Tests
                 Assert.Equal(("КДж", 1000.0, true), (known.Name, known.Koeff, known.IsDefault));
                 TDB_MeasureRec own = pf[1].Measures.Find(m => m.ID == pf[1].MeasureID);
                 Assert.Equal(("Own unit", 3.0, false), (own.Name, own.Koeff, own.IsMultiplier));
+                // Per-minute discharge, GJ/h power and calories per cubic metre are found in their
+                // groups, as (group + 256 * the unit their factor comes to, unit).
+                var units = new List<CreateMeasuresEnumerator>();
+                foreach (var u in new[] { ("кг/мин", 60.0), ("л/мин", 60.0), ("ГДж/ч", 1e9 / 3600), ("кал/куб.м", 4.1868) })
+                    units.Add(new CreateMeasuresEnumerator { ParamID = pids[1], Name = u.Item1, Koeff = u.Item2, IsMultiplier = true, Identifier = -1 });
+                Assert.Equal(ReplSupportResult.OK, stg.CreateMeasures(units, out _));
+                Assert.Equal(4L, Convert.ToInt64(stg.Scalar("select count(*) from PARAM_MEASURES where (MEASURE_TYPE, MEASURE_NUM) in ((518, 9), (518, 10), (8, 12), (15, 4))")));
             }
         }
 
