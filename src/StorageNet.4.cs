@@ -101,9 +101,9 @@ namespace MSSQLDrvDotNet
                 {
                     foreach (ReplRecordData rdata in RecVals)
                     {
-                        ((IDbDataParameter)Cmd.Parameters[0]).Value = rdata.RecID;
+                        ((IDbDataParameter)Cmd.Parameters[0]).Value = rdata.RecID & 0x3FFFFFFF;
                         ((IDbDataParameter)Cmd.Parameters[1]).Value = rdata.ParamID;
-                        ((IDbDataParameter)Cmd.Parameters[2]).Value = rdata.RecID;
+                        ((IDbDataParameter)Cmd.Parameters[2]).Value = rdata.RecID & 0x3FFFFFFF;
                         ((IDbDataParameter)Cmd.Parameters[3]).Value = rdata.ParamID;
                         ((IDbDataParameter)Cmd.Parameters[4]).Value = rdata.Value;
                         ((IDbDataParameter)Cmd.Parameters[5]).Value = rdata.MValue;
@@ -134,7 +134,7 @@ namespace MSSQLDrvDotNet
                                       : "MERGE INTO DATA_CUR USING RDB$DATABASE ON (ID_ADAPTER = @AdapterID and ID_PARAMETER = @ParamID) WHEN NOT MATCHED THEN INSERT (ID_ADAPTER,ID_PARAMETER,PARAM_VALUE,MEASURE_VALUE) VALUES (@AdapterID, @ParamID, @ParamValue, @MesureValue)";
                     break;
                 case ServerTypes.Oracle:
-                    cmd = "MERGE INTO DATA_CUR USING DUAL ON (ID_ADAPTER = :AdapterID and ID_PARAMETER = :ParamID) WHEN NOT MATCHED THEN INSERT (ID_ADAPTER,ID_PARAMETER,PARAM_VALUE,MEASURE_VALUE) values (@AdapterID, @ParamID, @ParamValue, @MesureValue)";
+                    cmd = "MERGE INTO DATA_CUR USING DUAL ON (ID_ADAPTER = :AdapterID and ID_PARAMETER = :ParamID) WHEN NOT MATCHED THEN INSERT (ID_ADAPTER,ID_PARAMETER,PARAM_VALUE,MEASURE_VALUE) values (:AdapterID, :ParamID, :ParamValue, :MesureValue)";
                     if (RewriteData)
                     {
                         cmd += " WHEN MATCHED THEN UPDATE SET PARAM_VALUE = :ParamValue, MEASURE_VALUE = :MesureValue";

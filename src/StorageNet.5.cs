@@ -463,12 +463,11 @@ namespace MSSQLDrvDotNet
             return _Log_Clear(DeviceID, TimeFrom, TimeTo);
         }
         /// <summary>
-        /// Goes through the FDevices field rather than the Devices getter, so the device container
-        /// must already have been created by an earlier Devices access.
+        /// Goes through the Devices getter, which builds the device container on first use.
         /// </summary>
         public Device CopyDevice(int aID)
         {
-            return this.FDevices.CopyDevice(aID);
+            return this.Devices.CopyDevice(aID);
         }
 
         /// <summary>

@@ -548,7 +548,7 @@ namespace MSSQLDrvDotNet
 			IDbCommand lC = NewCommand("UPDATE OR INSERT INTO RECORDS(ID_ADAPTER,RECORD_TIME,STATUS,RECORD_INDEX) VALUES (@AdapterID,@RecTime,@Status,@RecID) MATCHING (ID_ADAPTER,RECORD_TIME,RECORD_INDEX) RETURNING ID_RECORD", CommandType.Text);
 			RecordIDs = new List<int>();
 			lC.Parameters.Add(new FbParameter("AdapterID", AdapterID));
-			lC.Parameters.Add(new FbParameter("RecTime", FbDbType.Date));
+			lC.Parameters.Add(new FbParameter("RecTime", FbDbType.TimeStamp));
 			lC.Parameters.Add(new FbParameter("Status", FbDbType.Integer));
 			lC.Parameters.Add(new FbParameter("RecID", FbDbType.Integer));
 			try
@@ -601,7 +601,9 @@ namespace MSSQLDrvDotNet
 					}
 					catch
 					{
+						// The batch stops at the first failure, so RecordIDs match the records before it.
 						Success = false;
+						break;
 					}
 					i++;
 				}
@@ -629,6 +631,7 @@ namespace MSSQLDrvDotNet
 					catch
 					{
 						Success = false;
+						break;
 					}
 				}
 			}

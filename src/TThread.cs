@@ -205,7 +205,7 @@ namespace MSSQLDrvDotNet
                             // becomes its own upsert statement.
                             AdditionalStart = "EXECUTE BLOCK AS DECLARE VARIABLE a0 INT; BEGIN " + string.Format(
                                     "UPDATE OR INSERT INTO RECORDS (ID_ADAPTER,RECORD_TIME,STATUS,RECORD_INDEX) VALUES ({0},'{1}',{2},{3}) MATCHING (ID_ADAPTER,RECORD_TIME,RECORD_INDEX) RETURNING ID_RECORD INTO :a0; "
-                                , AGroup.ID, dt.ToString(), Mode, Idx);
+                                , AGroup.ID, dt.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture), Mode, Idx);
                             cmd = FStg.NewCommand(AdditionalStart, CommandType.Text);
                             valueS = "UPDATE OR INSERT INTO DATA VALUES (:a0,{0},{1},{2}); ";
                             values_prefix = "";
@@ -214,7 +214,8 @@ namespace MSSQLDrvDotNet
                         default:
                             return null;
                     }
-                    // Only this first command is bound to the writer's own connection.
+                    // Every command, the first and each Firebird continuation, is bound to the writer's
+                    // own connection.
                     cmd.Connection = connect;
 
                     for (int i = 0; i < pIDs.Count; i++)
@@ -229,6 +230,7 @@ namespace MSSQLDrvDotNet
                             cmd.CommandText += AdditionalEnd;
                             AddCommand(cmd);
                             cmd = FStg.NewCommand(AdditionalStart, CommandType.Text);
+                            cmd.Connection = connect;
                         }
 
                         // The invariant-culture "G" format keeps a dot as the decimal separator
@@ -315,6 +317,8 @@ namespace MSSQLDrvDotNet
                 {
                     using (TransactionScope ts = new TransactionScope())
                     {
+                        // The connection was opened before the scope, so it joins the batch's transaction here.
+                        ((System.Data.Common.DbConnection)connect).EnlistTransaction(Transaction.Current);
                         while (curLength > 0)
                         {
                             // Если очередь не пуста, получаем первый элемент

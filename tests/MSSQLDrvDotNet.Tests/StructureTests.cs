@@ -77,6 +77,9 @@ namespace MSSQLDrvDotNet.Tests
                 Assert.Equal(d.Name, new Devices(stg).ByID(copy.ID).Name);
                 Assert.Equal(1, copy.ParameterGroups.Count);
                 Assert.Equal(2, copy.ParameterGroups.ByIndex(0).Parameters.Count);
+                // A driver that has not read its devices yet copies one too.
+                using (var fresh = new TestStorage())
+                    Assert.NotNull(fresh.CopyDevice(d.ID));
 
                 Assert.True(d.Drop());
                 Assert.Null(new Devices(stg).ByID(d.ID));
