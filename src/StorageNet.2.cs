@@ -255,7 +255,7 @@ namespace MSSQLDrvDotNet
                 aCommand.Parameters.Add(NewParameter("P2", DbType.Int16, ParameterDirection.Input, (Object)((short)AOrder)));
                 aCommand.Parameters.Add(NewParameter("P3", DbType.Int16, ParameterDirection.Input, (Object)((short)ALogicalID)));
                 aCommand.Parameters.Add(NewParameter("P4", DbType.Int32, ParameterDirection.Input, (Object)AAdapterID));
-                aCommand.Parameters.Add(NewParameter("P5", DbType.Int16, ParameterDirection.Input, (Object)((short)ADeviceID)));
+                aCommand.Parameters.Add(NewParameter("P5", DbType.Int32, ParameterDirection.Input, (Object)ADeviceID));
                 try
                 {
                     aCommand.ExecuteNonQuery();
@@ -397,7 +397,7 @@ namespace MSSQLDrvDotNet
                     break;
                 case ServerTypes.Oracle:
                     aText = "SELECT * FROM (select ID_RECORD,RECORD_TIME,STATUS,RECORD_INDEX from RECORDS where ID_ADAPTER = @AdapterID and RECORD_TIME between @FromTime and @ToTime order by RECORD_TIME) " +
-                        "WHERE ROWNUM < " + MaxRecCnt.ToString();
+                        "WHERE ROWNUM <= " + MaxRecCnt.ToString();
                     break;
                 case ServerTypes.MySQL:
                     aText = "select ID_RECORD,RECORD_TIME,STATUS,RECORD_INDEX from RECORDS where ID_ADAPTER = @AdapterID and RECORD_TIME between @FromTime and @ToTime order by RECORD_TIME LIMIT " + MaxRecCnt.ToString();

@@ -210,7 +210,7 @@ namespace MSSQLDrvDotNet
             List<int> Res = new List<int>();
             using (IDbCommand C = NewCommand("select ID_ACTION from ACTIONS where ID_JOB = @P order by ACTION_ORDER", CommandType.Text))
             {
-                C.Parameters.Add(NewParameter("P", DbType.Int16, ParameterDirection.Input, (short)AJobID));
+                C.Parameters.Add(NewParameter("P", DbType.Int32, ParameterDirection.Input, AJobID));
                 IDataReader rdr = null;
                 try
                 {
@@ -241,7 +241,7 @@ namespace MSSQLDrvDotNet
             _Info = new TDB_ActionInfo();
             using (IDbCommand C = NewCommand("SELECT ID_DEVICE,ACTION_TYPE_ID,IS_ENABLED,ACTION_ORDER,ACTION_NAME,ACTION_DATA FROM ACTIONS WHERE ID_ACTION = @P", CommandType.Text))
             {
-                C.Parameters.Add(NewParameter("P", DbType.Int16, ParameterDirection.Input, (short)AActionID));
+                C.Parameters.Add(NewParameter("P", DbType.Int32, ParameterDirection.Input, AActionID));
                 IDataReader rdr = null;
                 try
                 {
@@ -431,7 +431,7 @@ namespace MSSQLDrvDotNet
             bool res = false;
             TDB_JobInfo _Info = new TDB_JobInfo();
             IDbCommand cmd = NewCommand("SELECT JOB_NAME, IS_ENABLED, START_MODE,START_TIME,OFFSET_TIME,MAX_EXEC_TIME, JOB_OPTION FROM JOBS WHERE ID_JOB = @P", CommandType.Text);
-            cmd.Parameters.Add(NewParameter("P", DbType.Int16, ParameterDirection.Input, (short)AJobID));
+            cmd.Parameters.Add(NewParameter("P", DbType.Int32, ParameterDirection.Input, AJobID));
             IDataReader rdr = null;
             try
             {

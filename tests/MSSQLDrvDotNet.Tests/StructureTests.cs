@@ -103,6 +103,11 @@ namespace MSSQLDrvDotNet.Tests
                 Assert.Equal(ReplSupportResult.OK, stg.CreateDeviceWithID(id, "Second", 3, "Other", "", "d2", "x2"));
                 Device read = new Devices(stg).ByID(id);
                 Assert.Equal(("Second", "Counter", "d2", "x2"), (read.Name, read.DeviceType, read.Info, read.Data));
+                // An adapter of a device whose ID is above 32767 is updated too.
+                ParameterGroup g = read.ParameterGroups.CreateParameterGroup();
+                g.Name = "Feeder";
+                Assert.True(g.Update());
+                Assert.Equal("Feeder", new ParameterGroup(stg, id, g.ID).Name);
             }
         }
 
@@ -222,9 +227,10 @@ namespace MSSQLDrvDotNet.Tests
                 Assert.True(a2.Drop());
                 Assert.Equal(1, new Job(stg, j.ID).Actions.Count);
 
-                // Job and action IDs travel as Int16 where the code reads them back.
-                int jobID = 1000 + new Random().Next(30000);
+                // Job and action IDs above 32767 are read back whole.
+                int jobID = 40000 + new Random().Next(30000);
                 Assert.Equal(ReplSupportResult.OK, stg.CreateJobWithID(jobID, "Copied", false, 2, start, start, start, "o"));
+                Assert.Equal("Copied", new Jobs(stg).ByID(jobID).Name);
                 Assert.Equal(ReplSupportResult.OK, stg.CreateActionWithID(jobID + 1, jobID, -1, "Act", 3, true, "d", -1));
                 Assert.Equal("Act", new Job(stg, jobID).Actions.ByID(jobID + 1).Name);
                 Assert.Equal(ReplSupportResult.Object_or_Parent_not_Exists, stg.CreateActionWithID(jobID + 2, -5, -1, "Act", 3, true, "d", -1));
