@@ -13,7 +13,7 @@ namespace MSSQLDrvDotNet
         internal bool _Measure_SetInfo(int AParamID, int AMeasType, int AMeasNum, String AName, double AKoeff, bool AIsMultiplier, bool AIsDefault, int AMeasureID)
         {
             bool Result = true;
-            IDbCommand Cmd = NewCommand("UPDATE PARAM_MEASURES SET MEASURE_NAME = @P0,KOEFF = @P1,IS_MULTIPLIER = @P2 WHERE ID_MEASURE = @P3", System.Data.CommandType.Text);
+            IDbCommand Cmd = NewCommand("UPDATE PARAM_MEASURES SET MEASURE_NAME = @P0,KOEFF = @P1,IS_MULTIPLIER = @P2 WHERE ID_MEASURE = @P3", CommandType.Text);
             Cmd.Parameters.Add(NewParameter("P0", DbType.AnsiString, ParameterDirection.Input, AName));
             Cmd.Parameters.Add(NewParameter("P1", DbType.Double, ParameterDirection.Input, AKoeff));
             Cmd.Parameters.Add(NewParameter("P2", DbType.Byte, ParameterDirection.Input, AIsMultiplier ? 'T' : 'F'));
@@ -46,7 +46,7 @@ namespace MSSQLDrvDotNet
             try
             {
                 Cmd.ExecuteNonQuery();
-                AMeasureID = DBInfo.ObjectToInt(((System.Data.IDbDataParameter)(((System.Collections.IList)(Cmd.Parameters))[7])).Value);
+                AMeasureID = DBInfo.ObjectToInt(((IDbDataParameter)Cmd.Parameters[7]).Value);
             }
             catch 
             {
@@ -63,12 +63,12 @@ namespace MSSQLDrvDotNet
         {
             IDbCommand Cmd = NewCommand(
                 "insert into LOG (ID_SESSION,DATE_TIME,ID_DEVICE,STATUS,MESSAGE) values "+
-                " (@SesID, @Time, @DeviceID, @Status, @Msg)", System.Data.CommandType.Text);
-            Cmd.Parameters.Add(NewParameter("SesID", System.Data.DbType.Int32, System.Data.ParameterDirection.Input, FCurSessionID < 0 ? DBNull.Value : (Object)FCurSessionID));
-            Cmd.Parameters.Add(NewParameter("Time", System.Data.DbType.DateTime, System.Data.ParameterDirection.Input, ATime));
-            Cmd.Parameters.Add(NewParameter("DeviceID", System.Data.DbType.Int32, System.Data.ParameterDirection.Input, ADeviceID < 0 ? DBNull.Value : (Object)ADeviceID));
-            Cmd.Parameters.Add(NewParameter("Status", System.Data.DbType.Int32, System.Data.ParameterDirection.Input, AStatus));
-            Cmd.Parameters.Add(NewParameter("Msg", System.Data.DbType.AnsiString, System.Data.ParameterDirection.Input, AMsg));
+                " (@SesID, @Time, @DeviceID, @Status, @Msg)", CommandType.Text);
+            Cmd.Parameters.Add(NewParameter("SesID", DbType.Int32, ParameterDirection.Input, FCurSessionID < 0 ? DBNull.Value : (Object)FCurSessionID));
+            Cmd.Parameters.Add(NewParameter("Time", DbType.DateTime, ParameterDirection.Input, ATime));
+            Cmd.Parameters.Add(NewParameter("DeviceID", DbType.Int32, ParameterDirection.Input, ADeviceID < 0 ? DBNull.Value : (Object)ADeviceID));
+            Cmd.Parameters.Add(NewParameter("Status", DbType.Int32, ParameterDirection.Input, AStatus));
+            Cmd.Parameters.Add(NewParameter("Msg", DbType.AnsiString, ParameterDirection.Input, AMsg));
             try
             {
                 Cmd.ExecuteNonQuery();
@@ -83,7 +83,7 @@ namespace MSSQLDrvDotNet
         internal bool _Log_StartSession(String ALogin, String APwd, String ACompName, String AAppName)
         {
             bool Result = true;
-            IDbCommand Cmd = NewCommand("LogStartSession", System.Data.CommandType.StoredProcedure);
+            IDbCommand Cmd = NewCommand("LogStartSession", CommandType.StoredProcedure);
             switch (SType)
             {
                 case ServerTypes.Firebird:
@@ -139,7 +139,7 @@ namespace MSSQLDrvDotNet
             try
             {
                 Cmd.ExecuteNonQuery();
-                FCurSessionID = Convert.ToInt32(((System.Data.IDbDataParameter)(((System.Collections.IList)(Cmd.Parameters))[4])).Value);
+                FCurSessionID = Convert.ToInt32(((IDbDataParameter)Cmd.Parameters[4]).Value);
                 Result = true;
             }
             catch
@@ -152,7 +152,7 @@ namespace MSSQLDrvDotNet
 
         internal bool _Log_FinishSession()
         {
-            IDbCommand Cmd = NewCommand("update SESSIONS set FINISH_SESSION = CURRENT_TIMESTAMP, ACTIVE = 'F' where ID_SESSION = " + FCurSessionID.ToString(), System.Data.CommandType.Text);
+            IDbCommand Cmd = NewCommand("update SESSIONS set FINISH_SESSION = CURRENT_TIMESTAMP, ACTIVE = 'F' where ID_SESSION = " + FCurSessionID.ToString(), CommandType.Text);
             try
             {
                 Cmd.ExecuteNonQuery();
@@ -167,23 +167,23 @@ namespace MSSQLDrvDotNet
         internal bool _Log_EnumSessions(DateTime ATimeFrom, out List<int> ARecs)
         {
             ARecs = new List<int>();
-            IDbCommand Cmd = NewCommand("select ID_SESSION from SESSIONS where ((START_SESSION > @from_time) or (FINISH_SESSION >  @from_time2)) and (START_SESSION < @to_time) order by START_SESSION", System.Data.CommandType.Text);
-            Cmd.Parameters.Add(NewParameter("from_time", System.Data.DbType.DateTime, System.Data.ParameterDirection.Input, ATimeFrom));
-            Cmd.Parameters.Add(NewParameter("from_time2", System.Data.DbType.DateTime, System.Data.ParameterDirection.Input, ATimeFrom));
-            Cmd.Parameters.Add(NewParameter("to_time", System.Data.DbType.DateTime, System.Data.ParameterDirection.Input, ATimeFrom.AddDays(1)));
+            IDbCommand Cmd = NewCommand("select ID_SESSION from SESSIONS where ((START_SESSION > @from_time) or (FINISH_SESSION >  @from_time2)) and (START_SESSION < @to_time) order by START_SESSION", CommandType.Text);
+            Cmd.Parameters.Add(NewParameter("from_time", DbType.DateTime, ParameterDirection.Input, ATimeFrom));
+            Cmd.Parameters.Add(NewParameter("from_time2", DbType.DateTime, ParameterDirection.Input, ATimeFrom));
+            Cmd.Parameters.Add(NewParameter("to_time", DbType.DateTime, ParameterDirection.Input, ATimeFrom.AddDays(1)));
             bool Result = false;
-            IDataReader FReader = null;
+            IDataReader Reader = null;
             try
             {
-                FReader = Cmd.ExecuteReader();
-                while (FReader.Read())
-                    ARecs.Add(Convert.ToInt32(FReader.GetValue(0)));
+                Reader = Cmd.ExecuteReader();
+                while (Reader.Read())
+                    ARecs.Add(Convert.ToInt32(Reader.GetValue(0)));
                 Result = true;
             }
             finally
             {
-                if (FReader != null)
-                    FReader.Close();
+                if (Reader != null)
+                    Reader.Close();
             }
             return Result;
         }
@@ -191,30 +191,30 @@ namespace MSSQLDrvDotNet
         internal bool _Log_GetSession(ref TSessionLogRec Rec)
         {
             bool Result = false;
-            IDbCommand Cmd = NewCommand("select s.ID_COMPUTER,s.ID_USER,START_SESSION,FINISH_SESSION,ACTIVE,PROG_TITLE,NAME_COMPUTER,USER_NAME,USER_LOGIN from SESSIONS s, COMPUTERS c, USERS u where u.ID_USER = s.ID_USER and c.ID_COMPUTER =s.ID_COMPUTER and ID_SESSION = " + Rec.ID.ToString(), System.Data.CommandType.Text);
-            IDataReader FReader = null;
+            IDbCommand Cmd = NewCommand("select s.ID_COMPUTER,s.ID_USER,START_SESSION,FINISH_SESSION,ACTIVE,PROG_TITLE,NAME_COMPUTER,USER_NAME,USER_LOGIN from SESSIONS s, COMPUTERS c, USERS u where u.ID_USER = s.ID_USER and c.ID_COMPUTER =s.ID_COMPUTER and ID_SESSION = " + Rec.ID.ToString(), CommandType.Text);
+            IDataReader Reader = null;
             try
             {
-                FReader = Cmd.ExecuteReader();
-                if (FReader.Read())
+                Reader = Cmd.ExecuteReader();
+                if (Reader.Read())
                 {
-                    Rec.CompID = !FReader.IsDBNull(0) ? Convert.ToInt32(FReader.GetValue(0)) : -1;
-                    Rec.UserID = !FReader.IsDBNull(1) ? Convert.ToInt32(FReader.GetValue(1)) : -1;
-                    Rec.StartTime = FReader.GetDateTime(2);
-                    Rec.FinishTime = FReader.IsDBNull(3) ? new DateTime() : FReader.GetDateTime(3);
-                    Rec.Active = !FReader.IsDBNull(4) && (FReader.GetString(4) == "T");
-                    Rec.ProgTitle = FReader.GetString(5);
-                    Rec.CompName = FReader.GetString(6);
-                    Rec.UserName = FReader.GetString(7);
-                    Rec.UserLogin = FReader.GetString(8);
+                    Rec.CompID = !Reader.IsDBNull(0) ? Convert.ToInt32(Reader.GetValue(0)) : -1;
+                    Rec.UserID = !Reader.IsDBNull(1) ? Convert.ToInt32(Reader.GetValue(1)) : -1;
+                    Rec.StartTime = Reader.GetDateTime(2);
+                    Rec.FinishTime = Reader.IsDBNull(3) ? new DateTime() : Reader.GetDateTime(3);
+                    Rec.Active = !Reader.IsDBNull(4) && (Reader.GetString(4) == "T");
+                    Rec.ProgTitle = Reader.GetString(5);
+                    Rec.CompName = Reader.GetString(6);
+                    Rec.UserName = Reader.GetString(7);
+                    Rec.UserLogin = Reader.GetString(8);
                     Rec.IsFinished = (Rec.FinishTime > Rec.StartTime);
                     Result = true;
                 }
             }
             finally
             {
-                if (FReader != null)
-                    FReader.Close();
+                if (Reader != null)
+                    Reader.Close();
             }
             return Result;
         }
@@ -222,21 +222,21 @@ namespace MSSQLDrvDotNet
         internal bool _Log_EnumMessages(int ASessionID, out List<int> ARecs)
         {
             ARecs = new List<int>();
-            IDbCommand Cmd = NewCommand("select ID_LOG from LOG where ID_SESSION = @SessionID order by DATE_TIME", System.Data.CommandType.Text);
-            Cmd.Parameters.Add(NewParameter("SessionID", System.Data.DbType.Int32, System.Data.ParameterDirection.Input, ASessionID));
+            IDbCommand Cmd = NewCommand("select ID_LOG from LOG where ID_SESSION = @SessionID order by DATE_TIME", CommandType.Text);
+            Cmd.Parameters.Add(NewParameter("SessionID", DbType.Int32, ParameterDirection.Input, ASessionID));
             bool Result = false;
-            IDataReader FReader = null;
+            IDataReader Reader = null;
             try
             {
-                FReader = Cmd.ExecuteReader();
-                while (FReader.Read())
-                    ARecs.Add(Convert.ToInt32(FReader.GetValue(0)));
+                Reader = Cmd.ExecuteReader();
+                while (Reader.Read())
+                    ARecs.Add(Convert.ToInt32(Reader.GetValue(0)));
                 Result = true;
             }
             finally
             {
-                if (FReader != null)
-                    FReader.Close();
+                if (Reader != null)
+                    Reader.Close();
             }
             return Result;
         }
@@ -244,17 +244,17 @@ namespace MSSQLDrvDotNet
         internal bool _Log_GetMessage(ref TMessageLogRec Rec)
         {
             bool Result = false;
-            IDbCommand Cmd = NewCommand("select ID_DEVICE,DATE_TIME,STATUS,MESSAGE from LOG where ID_LOG = " + Rec.ID.ToString(), System.Data.CommandType.Text);
-            IDataReader FReader = null;
+            IDbCommand Cmd = NewCommand("select ID_DEVICE,DATE_TIME,STATUS,MESSAGE from LOG where ID_LOG = " + Rec.ID.ToString(), CommandType.Text);
+            IDataReader Reader = null;
             try
             {
-                FReader = Cmd.ExecuteReader();
-                if (FReader.Read())
+                Reader = Cmd.ExecuteReader();
+                if (Reader.Read())
                 {
-                    Rec.ID_Device = !FReader.IsDBNull(0) ? Convert.ToInt32(FReader.GetValue(0)) : -1;
-                    Rec.Time = FReader.GetDateTime(1);
-                    Rec.Status = Convert.ToInt32(FReader.GetValue(2));
-                    Rec.Msg = FReader.GetString(3);
+                    Rec.ID_Device = !Reader.IsDBNull(0) ? Convert.ToInt32(Reader.GetValue(0)) : -1;
+                    Rec.Time = Reader.GetDateTime(1);
+                    Rec.Status = Convert.ToInt32(Reader.GetValue(2));
+                    Rec.Msg = Reader.GetString(3);
                     Result = true;
                 }
                 else
@@ -265,8 +265,8 @@ namespace MSSQLDrvDotNet
             }
             finally
             {
-                if (FReader != null)
-                    FReader.Close();
+                if (Reader != null)
+                    Reader.Close();
             }
             return Result;
         }
@@ -275,7 +275,7 @@ namespace MSSQLDrvDotNet
 
         internal bool _Log_DropSessions()
         {
-            IDbCommand Cmd = NewCommand("delete from SESSIONS where ACTIVE = 'F'", System.Data.CommandType.Text);
+            IDbCommand Cmd = NewCommand("delete from SESSIONS where ACTIVE = 'F'", CommandType.Text);
             try
             {
                 Cmd.ExecuteNonQuery();
@@ -289,7 +289,7 @@ namespace MSSQLDrvDotNet
 
         internal bool _Log_DropSession(int SesID)
         {
-            IDbCommand Cmd = NewCommand("delete from SESSIONS where ID_SESSION = " + SesID.ToString(), System.Data.CommandType.Text);
+            IDbCommand Cmd = NewCommand("delete from SESSIONS where ID_SESSION = " + SesID.ToString(), CommandType.Text);
             try
             {
                 Cmd.ExecuteNonQuery();
@@ -304,7 +304,7 @@ namespace MSSQLDrvDotNet
         internal bool _Log_ApplyActivity(int SessionID)
         {
             IDbCommand Cmd = NewCommand("update SESSIONS set ACTIVE = 'T', FINISH_SESSION = CURRENT_TIMESTAMP where ID_SESSION = " + SessionID.ToString(),
-                System.Data.CommandType.Text);
+                CommandType.Text);
             try
             {
                 Cmd.ExecuteNonQuery();
@@ -321,39 +321,39 @@ namespace MSSQLDrvDotNet
         internal bool _Repl_EnumLogMessages(DateTime ADateTimeAfter, out List<int> ARecs)
         {
             ARecs = new List<int>();
-            IDbCommand Cmd = NewCommand("SELECT ID_LOG FROM LOG where DATE_TIME > @Date ORDER BY DATE_TIME", System.Data.CommandType.Text);
-            Cmd.Parameters.Add(NewParameter("Date", System.Data.DbType.DateTime, System.Data.ParameterDirection.Input, ADateTimeAfter));
+            IDbCommand Cmd = NewCommand("SELECT ID_LOG FROM LOG where DATE_TIME > @Date ORDER BY DATE_TIME", CommandType.Text);
+            Cmd.Parameters.Add(NewParameter("Date", DbType.DateTime, ParameterDirection.Input, ADateTimeAfter));
             bool Result = false;
-            IDataReader FReader = null;
+            IDataReader Reader = null;
             try
             {
-                FReader = Cmd.ExecuteReader();
-                while (FReader.Read())
-                    ARecs.Add(Convert.ToInt32(FReader.GetValue(0)));
+                Reader = Cmd.ExecuteReader();
+                while (Reader.Read())
+                    ARecs.Add(Convert.ToInt32(Reader.GetValue(0)));
                 Result = true;
             }
             finally
             {
-                if (FReader != null)
-                    FReader.Close();
+                if (Reader != null)
+                    Reader.Close();
             }
             return Result;
         }
 
         internal bool _Log_Clear(int ADeviceID, DateTime ATimeFrom, DateTime ATimeTo)
         {
-            IDbCommand Cmd = NewCommand("Clear_Log", System.Data.CommandType.StoredProcedure);
+            IDbCommand Cmd = NewCommand("Clear_Log", CommandType.StoredProcedure);
             if (SType == ServerTypes.Oracle)
             {
-                Cmd.Parameters.Add(NewParameter("v_ID_DEV", System.Data.DbType.Int32, System.Data.ParameterDirection.Input, ADeviceID));
-                Cmd.Parameters.Add(NewParameter("v_TIMEFR", System.Data.DbType.DateTime, System.Data.ParameterDirection.Input, ATimeFrom));
-                Cmd.Parameters.Add(NewParameter("v_TIMETO", System.Data.DbType.DateTime, System.Data.ParameterDirection.Input, ATimeTo));
+                Cmd.Parameters.Add(NewParameter("v_ID_DEV", DbType.Int32, ParameterDirection.Input, ADeviceID));
+                Cmd.Parameters.Add(NewParameter("v_TIMEFR", DbType.DateTime, ParameterDirection.Input, ATimeFrom));
+                Cmd.Parameters.Add(NewParameter("v_TIMETO", DbType.DateTime, ParameterDirection.Input, ATimeTo));
             }
             else
             {
-                Cmd.Parameters.Add(NewParameter(SType == ServerTypes.MySQL ? "ID_DEVI" : "ID_DEV", System.Data.DbType.Int32, System.Data.ParameterDirection.Input, ADeviceID));
-                Cmd.Parameters.Add(NewParameter(SType == ServerTypes.MySQL ? "TIMEFRO" : "TIMEFR", System.Data.DbType.DateTime, System.Data.ParameterDirection.Input, ATimeFrom));
-                Cmd.Parameters.Add(NewParameter("TIMETO", System.Data.DbType.DateTime, System.Data.ParameterDirection.Input, ATimeTo));
+                Cmd.Parameters.Add(NewParameter(SType == ServerTypes.MySQL ? "ID_DEVI" : "ID_DEV", DbType.Int32, ParameterDirection.Input, ADeviceID));
+                Cmd.Parameters.Add(NewParameter(SType == ServerTypes.MySQL ? "TIMEFRO" : "TIMEFR", DbType.DateTime, ParameterDirection.Input, ATimeFrom));
+                Cmd.Parameters.Add(NewParameter("TIMETO", DbType.DateTime, ParameterDirection.Input, ATimeTo));
             }
             try
             {
@@ -371,17 +371,17 @@ namespace MSSQLDrvDotNet
             bool Result = true;
             List<T2Int> Res = new List<T2Int>();
             IDbCommand Cmd = NewCommand("SELECT ID_PARAMETER,LOGICAL_ID FROM ADAPTER_PARAMETERS WHERE ID_ADAPTER = @P ORDER BY PARAMETER_ORDER", 
-                System.Data.CommandType.Text);
+                CommandType.Text);
             Cmd.Parameters.Add(NewParameter("P", DbType.Int32, ParameterDirection.Input, AAdapterID));
-            IDataReader FReader = null;
+            IDataReader Reader = null;
             try
             {
-                FReader = Cmd.ExecuteReader();
-                while (FReader.Read()) 
+                Reader = Cmd.ExecuteReader();
+                while (Reader.Read()) 
                     {
                         T2Int R = new T2Int();
-                        R.ID = Convert.ToInt32(FReader.GetValue(0));
-                        R.Identifier = FReader.IsDBNull(1) ? 0 : Convert.ToInt32(FReader.GetValue(1));
+                        R.ID = Convert.ToInt32(Reader.GetValue(0));
+                        R.Identifier = Reader.IsDBNull(1) ? 0 : Convert.ToInt32(Reader.GetValue(1));
                         Res.Add(R);
                     }
             }
@@ -392,8 +392,8 @@ namespace MSSQLDrvDotNet
             }
             finally
             {
-                if (FReader != null)
-                    FReader.Close();
+                if (Reader != null)
+                    Reader.Close();
                 Cmd.Dispose();
             }
             AList = Res;
@@ -405,27 +405,27 @@ namespace MSSQLDrvDotNet
             bool Result = false;
             List<TDB_ParamRec> Res = new List<TDB_ParamRec>();
             IDbCommand Cmd = NewCommand("SELECT ID_PARAMETER,LOGICAL_ID,PARAMETER_ORDER,PARAMETER_NAME FROM ADAPTER_PARAMETERS WHERE ID_ADAPTER = @P ORDER BY PARAMETER_ORDER",
-                System.Data.CommandType.Text);
+                CommandType.Text);
             Cmd.Parameters.Add(NewParameter("P", DbType.Int32, ParameterDirection.Input, AAdapterID));
-            IDataReader FReader = null;
+            IDataReader Reader = null;
             try
             {
-                FReader = Cmd.ExecuteReader();
-                    while (FReader.Read())
+                Reader = Cmd.ExecuteReader();
+                    while (Reader.Read())
                     {
                         TDB_ParamRec R = new TDB_ParamRec();
-                        R.ID = Convert.ToInt32(FReader.GetValue(0));
-                        R.Identifier = FReader.IsDBNull(1) ? 0 : Convert.ToInt32(FReader.GetValue(1));
-                        R.Order = FReader.IsDBNull(2) ? 0 : Convert.ToInt32(FReader.GetValue(2));
-                        R.Name = FReader.IsDBNull(3) ? "" : FReader.GetString(3);
+                        R.ID = Convert.ToInt32(Reader.GetValue(0));
+                        R.Identifier = Reader.IsDBNull(1) ? 0 : Convert.ToInt32(Reader.GetValue(1));
+                        R.Order = Reader.IsDBNull(2) ? 0 : Convert.ToInt32(Reader.GetValue(2));
+                        R.Name = Reader.IsDBNull(3) ? "" : Reader.GetString(3);
                         Res.Add(R);
                     }
                 Result = true;
             }
             finally
             {
-                if (FReader != null)
-                    FReader.Close();
+                if (Reader != null)
+                    Reader.Close();
                 Cmd.Dispose();
             }
             AList = Res;
@@ -436,35 +436,35 @@ namespace MSSQLDrvDotNet
         {
             bool Result = false;
             List<TDB_ParamFullRec> Res = new List<TDB_ParamFullRec>();
-            IDbCommand Cmd = NewCommand("Params_EnumWithMeasures", System.Data.CommandType.StoredProcedure);
+            IDbCommand Cmd = NewCommand("Params_EnumWithMeasures", CommandType.StoredProcedure);
             Cmd.Parameters.Add(NewParameter("adapter_id", DbType.Int32, ParameterDirection.Input, AAdapterID));
-            IDataReader FReader = null;
+            IDataReader Reader = null;
             try
             {
-                FReader = Cmd.ExecuteReader();
+                Reader = Cmd.ExecuteReader();
                 int LastID = -1;
                 int RID;
                 TDB_ParamFullRec R = new TDB_ParamFullRec();
                 R.MeasureID = -1;
                 R.Measures = null;
                 TDB_MeasureRec M = new TDB_MeasureRec();
-                while (FReader.Read())
+                while (Reader.Read())
                 {
-                    RID = Convert.ToInt32(FReader.GetValue(0));
+                    RID = Convert.ToInt32(Reader.GetValue(0));
                     if (RID != LastID)
                     {
                         #region Чтение основной части
 
                         R.ID = RID;
-                        R.ValueType = (ParamValueType)(Convert.ToInt32(FReader.GetValue(1)));
-                        R.ParamType = (ParamType)(Convert.ToInt32(FReader.GetValue(2)));
-                        R.Identifier = Convert.ToInt32(FReader.GetValue(3));
-                        R.Order = Convert.ToInt32(FReader.GetValue(4));
-                        R.MulKoeff = FReader.GetDouble(5);
-                        R.Status = Convert.ToInt32(FReader.GetValue(6));
-                        R.MeasureID = DBInfo.ObjectToInt(FReader.GetValue(7));
-                        R.OverloadValue = FReader.GetDouble(8);
-                        R.Name = FReader.GetString(9);
+                        R.ValueType = (ParamValueType)(Convert.ToInt32(Reader.GetValue(1)));
+                        R.ParamType = (ParamType)(Convert.ToInt32(Reader.GetValue(2)));
+                        R.Identifier = Convert.ToInt32(Reader.GetValue(3));
+                        R.Order = Convert.ToInt32(Reader.GetValue(4));
+                        R.MulKoeff = Reader.GetDouble(5);
+                        R.Status = Convert.ToInt32(Reader.GetValue(6));
+                        R.MeasureID = DBInfo.ObjectToInt(Reader.GetValue(7));
+                        R.OverloadValue = Reader.GetDouble(8);
+                        R.Name = Reader.GetString(9);
                         R.Measures = new List<TDB_MeasureRec>();
 
                         #endregion
@@ -476,14 +476,14 @@ namespace MSSQLDrvDotNet
                     {
                         #region Чтение подчиненных данных
 
-                        M.ID = Convert.ToInt32(FReader.GetValue(10));
-                        M.Identifier = (Convert.ToInt32(FReader.GetValue(11)) << 16)
-                                     + Convert.ToInt32(FReader.GetValue(12));
+                        M.ID = Convert.ToInt32(Reader.GetValue(10));
+                        M.Identifier = (Convert.ToInt32(Reader.GetValue(11)) << 16)
+                                     + Convert.ToInt32(Reader.GetValue(12));
                         M.IsDefault = M.ID == R.MeasureID;
-                        M.Koeff = FReader.GetDouble(13);
-                        String S = FReader.GetString(14);
+                        M.Koeff = Reader.GetDouble(13);
+                        String S = Reader.GetString(14);
                         M.IsMultiplier = S == "T" || S == "1";
-                        M.Name = FReader.GetString(15);
+                        M.Name = Reader.GetString(15);
                         if (R.Measures != null)
                             R.Measures.Add(M);
 
@@ -494,8 +494,8 @@ namespace MSSQLDrvDotNet
             }
             finally
             {
-                if (FReader != null)
-                    FReader.Close();
+                if (Reader != null)
+                    Reader.Close();
                 Cmd.Dispose();
             }
             AList = Res;
@@ -509,7 +509,7 @@ namespace MSSQLDrvDotNet
 
             bool Result = false;
             List<TDB_ParamFullRec> Res = new List<TDB_ParamFullRec>();
-            IDbCommand Cmd = NewCommand("Params_EnumWithMeasures", System.Data.CommandType.StoredProcedure);
+            IDbCommand Cmd = NewCommand("Params_EnumWithMeasures", CommandType.StoredProcedure);
             switch (_SType)
             {
                 case ServerTypes.MSSQL:
@@ -536,50 +536,50 @@ namespace MSSQLDrvDotNet
                         return Result;                        
                     }
             }
-            IDataReader FReader = null;
+            IDataReader Reader = null;
             try
             {
-                FReader = Cmd.ExecuteReader();
-                while (FReader.Read())
+                Reader = Cmd.ExecuteReader();
+                while (Reader.Read())
                 {
                     TDB_ParamFullRec R = new TDB_ParamFullRec();
-                    R.ID = Convert.ToInt32(FReader.GetValue(0));
-                    R.ValueType = (ParamValueType)(Convert.ToInt32(FReader.GetValue(1)));
-                    R.ParamType = (ParamType)(Convert.ToInt32(FReader.GetValue(2)));
-                    R.Identifier = Convert.ToInt32(FReader.GetValue(3));
-                    R.Order = Convert.ToInt32(FReader.GetValue(4));
-                    R.MulKoeff = FReader.GetDouble(5);
-                    R.Status = Convert.ToInt32(FReader.GetValue(6));
-                    R.MeasureID = DBInfo.ObjectToInt(FReader.GetValue(7));
-                    R.OverloadValue = FReader.GetDouble(8);
-                    R.Name = FReader.GetString(9);
+                    R.ID = Convert.ToInt32(Reader.GetValue(0));
+                    R.ValueType = (ParamValueType)(Convert.ToInt32(Reader.GetValue(1)));
+                    R.ParamType = (ParamType)(Convert.ToInt32(Reader.GetValue(2)));
+                    R.Identifier = Convert.ToInt32(Reader.GetValue(3));
+                    R.Order = Convert.ToInt32(Reader.GetValue(4));
+                    R.MulKoeff = Reader.GetDouble(5);
+                    R.Status = Convert.ToInt32(Reader.GetValue(6));
+                    R.MeasureID = DBInfo.ObjectToInt(Reader.GetValue(7));
+                    R.OverloadValue = Reader.GetDouble(8);
+                    R.Name = Reader.GetString(9);
                     R.Measures = new List<TDB_MeasureRec>();
                     Res.Add(R);
                 } // while - обработка первого курсора
-                FReader.NextResult();
-                while (FReader.Read())
+                Reader.NextResult();
+                while (Reader.Read())
                 {
                     TDB_MeasureRec M = new TDB_MeasureRec();
-                    int Indx = Convert.ToInt32(FReader.GetValue(0)) - 1;
+                    int Indx = Convert.ToInt32(Reader.GetValue(0)) - 1;
                     if ((Indx < 0) || (Indx > Res.Count - 1))
                         continue;
                     List<TDB_MeasureRec> Ms = Res[Indx].Measures;
-                    M.ID = Convert.ToInt32(FReader.GetValue(1));
-                    M.Identifier = (Convert.ToInt32(FReader.GetValue(2)) << 16) 
-                                 + Convert.ToInt32(FReader.GetValue(3));
+                    M.ID = Convert.ToInt32(Reader.GetValue(1));
+                    M.Identifier = (Convert.ToInt32(Reader.GetValue(2)) << 16) 
+                                 + Convert.ToInt32(Reader.GetValue(3));
                     M.IsDefault = M.ID == Res[Indx].MeasureID;                 
-                    M.Koeff = FReader.GetDouble(4);
-                    String S = FReader.GetString(5);
+                    M.Koeff = Reader.GetDouble(4);
+                    String S = Reader.GetString(5);
                     M.IsMultiplier = S == "T" || S == "1";
-                    M.Name = FReader.GetString(6);
+                    M.Name = Reader.GetString(6);
                     Ms.Add(M);
                 }
                 Result = true;
             }
             finally
             {
-                if (FReader != null)
-                    FReader.Close();
+                if (Reader != null)
+                    Reader.Close();
                 Cmd.Dispose();
             }
             AList = Res;
@@ -591,24 +591,24 @@ namespace MSSQLDrvDotNet
             bool Result = false;
             CheckMySQL();
             IDbCommand Cmd = NewCommand("SELECT PARAMETER_NAME,VALUE_TYPE,PARAM_TYPE,LOGICAL_ID,PARAMETER_ORDER,STATUS_PARAM, ID_MEASURE, OVERLOAD_VALUE, MUL_KOEFF FROM ADAPTER_PARAMETERS WHERE ID_PARAMETER = @P", 
-                System.Data.CommandType.Text);
+                CommandType.Text);
             Cmd.Parameters.Add(NewParameter("P", DbType.Int32, ParameterDirection.Input, AParamID));
-            IDataReader FReader = null;
+            IDataReader Reader = null;
             TDB_ParamRecExt R = new TDB_ParamRecExt();
             try
             {
-                FReader = Cmd.ExecuteReader();
-                if (FReader.Read())
+                Reader = Cmd.ExecuteReader();
+                if (Reader.Read())
                 {
-                    R.Name = FReader.GetString(0);
-                    R.ValueType = (ParamValueType)(Convert.ToInt32(FReader.GetValue(1)));
-                    R.ParamType = (ParamType)(Convert.ToInt32(FReader.GetValue(2)));
-                    R.Identifier = Convert.ToInt32(FReader.GetValue(3));
-                    R.Order = Convert.ToInt32(FReader.GetValue(4));
-                    R.Status = Convert.ToInt32(FReader.GetValue(5));
-                    R.MeasureID = DBInfo.ObjectToInt(FReader.GetValue(6));
-                    R.OverloadValue = FReader.GetDouble(7);
-                    R.MulKoeff = FReader.GetDouble(8);
+                    R.Name = Reader.GetString(0);
+                    R.ValueType = (ParamValueType)(Convert.ToInt32(Reader.GetValue(1)));
+                    R.ParamType = (ParamType)(Convert.ToInt32(Reader.GetValue(2)));
+                    R.Identifier = Convert.ToInt32(Reader.GetValue(3));
+                    R.Order = Convert.ToInt32(Reader.GetValue(4));
+                    R.Status = Convert.ToInt32(Reader.GetValue(5));
+                    R.MeasureID = DBInfo.ObjectToInt(Reader.GetValue(6));
+                    R.OverloadValue = Reader.GetDouble(7);
+                    R.MulKoeff = Reader.GetDouble(8);
                     Result = true;
                 }
             }
@@ -618,8 +618,8 @@ namespace MSSQLDrvDotNet
             }
             finally
             {
-                if (FReader != null)
-                    FReader.Close();
+                if (Reader != null)
+                    Reader.Close();
                 Cmd.Dispose();
             }
             Info = R;
@@ -631,7 +631,7 @@ namespace MSSQLDrvDotNet
         {
             bool Result = true;
             using (IDbCommand Cmd = NewCommand("UPDATE ADAPTER_PARAMETERS SET PARAMETER_NAME = @P0,VALUE_TYPE = @P1,PARAM_TYPE = @P2,LOGICAL_ID = @P3, PARAMETER_ORDER = @P4,MUL_KOEFF = @P5,STATUS_PARAM = @P6,ID_MEASURE = @P7,OVERLOAD_VALUE = @P8 WHERE ID_PARAMETER = @P9",
-                System.Data.CommandType.Text))
+                CommandType.Text))
             {
                 Cmd.Parameters.Add(NewParameter("P0", DbType.AnsiString, ParameterDirection.Input, AName));
                 Cmd.Parameters.Add(NewParameter("P1", DbType.Int32, ParameterDirection.Input, (int)AValueType));
@@ -681,7 +681,7 @@ namespace MSSQLDrvDotNet
                     {
                         Cmd.Parameters.Add(NewParameter("P1", DbType.Int32, ParameterDirection.Output, -1));
                         Cmd.ExecuteNonQuery();
-                        AParamID = DBInfo.ObjectToInt(((System.Data.IDbDataParameter)(((System.Collections.IList)(Cmd.Parameters))[1])).Value);
+                        AParamID = DBInfo.ObjectToInt(((IDbDataParameter)Cmd.Parameters[1]).Value);
                     }
                     else
                         AParamID = DBInfo.ObjectToInt(Cmd.ExecuteScalar());
@@ -699,7 +699,7 @@ namespace MSSQLDrvDotNet
         {
             bool Result = true;
             using (IDbCommand Cmd = NewCommand("delete from ADAPTER_PARAMETERS where ID_PARAMETER = @P",
-                 System.Data.CommandType.Text))
+                 CommandType.Text))
             {
                 Cmd.Parameters.Add(NewParameter("P", DbType.Int32, ParameterDirection.Input, AParamID));
                 try
