@@ -42,10 +42,10 @@ namespace MSSQLDrvDotNet
                 aCommand.Parameters.Add(NewParameter("ParamType", DbType.Int32, ParameterDirection.Input, ParamType < 0 ? DBNull.Value : (Object)ParamType));
                 aCommand.Parameters.Add(NewParameter("LogicalID", DbType.Int32, ParameterDirection.Input, LogicalID < 0 ? DBNull.Value : (Object)LogicalID));
                 aCommand.Parameters.Add(NewParameter("ParamOrder", DbType.Int32, ParameterDirection.Input, ParamOrder < 0 ? DBNull.Value : (Object)ParamOrder));
-                aCommand.Parameters.Add(NewParameter("Koeff", DbType.Double, ParameterDirection.Input, (Object)Koeff));
-                aCommand.Parameters.Add(NewParameter("ParamStatus", DbType.Int32, ParameterDirection.Input, (Object)ParamStatus));
-                aCommand.Parameters.Add(NewParameter("OverloadValue", DbType.Double, ParameterDirection.Input, (Object)OverloadValue));
-                aCommand.Parameters.Add(NewParameter("MeasureID", DbType.Int32, ParameterDirection.Input, (Object)MeasureID)); 
+                aCommand.Parameters.Add(NewParameter("Koeff", DbType.Double, ParameterDirection.Input, Koeff));
+                aCommand.Parameters.Add(NewParameter("ParamStatus", DbType.Int32, ParameterDirection.Input, ParamStatus));
+                aCommand.Parameters.Add(NewParameter("OverloadValue", DbType.Double, ParameterDirection.Input, OverloadValue));
+                aCommand.Parameters.Add(NewParameter("MeasureID", DbType.Int32, ParameterDirection.Input, MeasureID)); 
                 try
                 {
                     aCommand.ExecuteNonQuery();
@@ -123,7 +123,7 @@ namespace MSSQLDrvDotNet
         {
             List<T2Int> result = new List<T2Int>();
             IDbCommand aCommand = NewCommand("SELECT ID_ADAPTER,ADAPTER_LOGICAL_ID FROM ADAPTERS WHERE ID_DEVICE = @P ORDER BY ADAPTER_LOGICAL_ID", CommandType.Text);
-            aCommand.Parameters.Add(NewParameter("P", DbType.Int32, ParameterDirection.Input, (Object)ADeviceId));
+            aCommand.Parameters.Add(NewParameter("P", DbType.Int32, ParameterDirection.Input, ADeviceId));
             IDataReader aReader = null;
             try
             {
@@ -149,7 +149,7 @@ namespace MSSQLDrvDotNet
             List<TDB_AdapterRec> result = new List<TDB_AdapterRec>();
             bool RetCode = true;
             IDbCommand aCommand = NewCommand("SELECT ID_ADAPTER, ADAPTER_LOGICAL_ID, ADAPTER_NAME FROM ADAPTERS WHERE ID_DEVICE = @P ORDER BY ADAPTER_LOGICAL_ID", CommandType.Text);
-            aCommand.Parameters.Add(NewParameter("P", DbType.Int32, ParameterDirection.Input, (Object)ADeviceId));
+            aCommand.Parameters.Add(NewParameter("P", DbType.Int32, ParameterDirection.Input, ADeviceId));
             IDataReader aReader = null;
             try
             {
@@ -182,7 +182,7 @@ namespace MSSQLDrvDotNet
             bool RetCode = true;
             List<TDB_AdapterFullRec> result = new List<TDB_AdapterFullRec>();
             IDbCommand aCommand = NewCommand("SELECT ID_ADAPTER, ADAPTER_ORDER, ADAPTER_LOGICAL_ID, ADAPTER_TYPE_ID, ADAPTER_NAME, ADAPTER_TYPE_NAME, ADAPTER_DESCRIPTION FROM ADAPTERS WHERE ID_DEVICE = @P  ORDER BY ADAPTER_LOGICAL_ID", CommandType.Text);
-            aCommand.Parameters.Add(NewParameter("P", DbType.Int32, ParameterDirection.Input, (Object)ADeviceId));
+            aCommand.Parameters.Add(NewParameter("P", DbType.Int32, ParameterDirection.Input, ADeviceId));
             IDataReader aReader = null;
             try
             {
@@ -219,8 +219,8 @@ namespace MSSQLDrvDotNet
             bool RetCode = true;
             Info = new TDB_AdapterRec2();
             IDbCommand aCommand = NewCommand("SELECT ADAPTER_ORDER,ADAPTER_LOGICAL_ID,ADAPTER_NAME,ADAPTER_DESCRIPTION FROM ADAPTERS WHERE ID_DEVICE = @P AND ID_ADAPTER = @P1", CommandType.Text);
-            aCommand.Parameters.Add(NewParameter("P", DbType.Int32, ParameterDirection.Input, (Object)ADeviceID));
-            aCommand.Parameters.Add(NewParameter("P1", DbType.Int32, ParameterDirection.Input, (Object)AAdapterID));
+            aCommand.Parameters.Add(NewParameter("P", DbType.Int32, ParameterDirection.Input, ADeviceID));
+            aCommand.Parameters.Add(NewParameter("P1", DbType.Int32, ParameterDirection.Input, AAdapterID));
             IDataReader aReader = null;
             try
             {
@@ -252,10 +252,10 @@ namespace MSSQLDrvDotNet
             {
                 aCommand.Parameters.Add(NewParameter("P0", DbType.AnsiString, ParameterDirection.Input, AName));
                 aCommand.Parameters.Add(NewParameter("P1", DbType.AnsiString, ParameterDirection.Input, ADesc));
-                aCommand.Parameters.Add(NewParameter("P2", DbType.Int16, ParameterDirection.Input, (Object)((short)AOrder)));
-                aCommand.Parameters.Add(NewParameter("P3", DbType.Int16, ParameterDirection.Input, (Object)((short)ALogicalID)));
-                aCommand.Parameters.Add(NewParameter("P4", DbType.Int32, ParameterDirection.Input, (Object)AAdapterID));
-                aCommand.Parameters.Add(NewParameter("P5", DbType.Int32, ParameterDirection.Input, (Object)ADeviceID));
+                aCommand.Parameters.Add(NewParameter("P2", DbType.Int16, ParameterDirection.Input, (short)AOrder));
+                aCommand.Parameters.Add(NewParameter("P3", DbType.Int16, ParameterDirection.Input, (short)ALogicalID));
+                aCommand.Parameters.Add(NewParameter("P4", DbType.Int32, ParameterDirection.Input, AAdapterID));
+                aCommand.Parameters.Add(NewParameter("P5", DbType.Int32, ParameterDirection.Input, ADeviceID));
                 try
                 {
                     aCommand.ExecuteNonQuery();
@@ -275,7 +275,7 @@ namespace MSSQLDrvDotNet
             string repl_query = "SELECT COUNT(*) FROM RECORDS_CUR WHERE ID_ADAPTER = @P";
             using (IDbCommand aCommand = NewCommand((ADBType == 0) ? cur_query : repl_query, CommandType.Text))
             {
-                aCommand.Parameters.Add(NewParameter("P", DbType.Int32, ParameterDirection.Input, (Object)AAdapterID));
+                aCommand.Parameters.Add(NewParameter("P", DbType.Int32, ParameterDirection.Input, AAdapterID));
                 try
                 {
                     ACount = DBInfo.ObjectToInt(aCommand.ExecuteScalar());
@@ -306,13 +306,13 @@ namespace MSSQLDrvDotNet
             }
             using (IDbCommand aCommand = NewCommand(query, CommandType.Text))
             {
-                aCommand.Parameters.Add(NewParameter("DeviceID", DbType.Int32, ParameterDirection.Input, (Object)ADeviceID));
-                aCommand.Parameters.Add(NewParameter("AdapterLogID", DbType.Int32, ParameterDirection.Input, (Object)AIdentifier));
+                aCommand.Parameters.Add(NewParameter("DeviceID", DbType.Int32, ParameterDirection.Input, ADeviceID));
+                aCommand.Parameters.Add(NewParameter("AdapterLogID", DbType.Int32, ParameterDirection.Input, AIdentifier));
                 try
                 {
                     if (SType == ServerTypes.Oracle || SType == ServerTypes.Firebird)
                     {
-                        aCommand.Parameters.Add(NewParameter("P1", DbType.Int32, ParameterDirection.Output, (Object)(-1)));
+                        aCommand.Parameters.Add(NewParameter("P1", DbType.Int32, ParameterDirection.Output, -1));
                         aCommand.ExecuteNonQuery();
                         AAdapterID = DBInfo.ObjectToInt(((IDbDataParameter)(aCommand.Parameters[2])).Value);
                     }
@@ -330,7 +330,7 @@ namespace MSSQLDrvDotNet
         internal bool _Adapter_Delete(int AdapterID)
         {
             IDbCommand aCommand = NewCommand("delete from ADAPTERS where ID_ADAPTER = @AdapterID", CommandType.Text);
-            aCommand.Parameters.Add(NewParameter("AdapterID", DbType.Int32, ParameterDirection.Input, (Object)AdapterID));
+            aCommand.Parameters.Add(NewParameter("AdapterID", DbType.Int32, ParameterDirection.Input, AdapterID));
             try
             {
                 aCommand.ExecuteNonQuery();
@@ -407,9 +407,9 @@ namespace MSSQLDrvDotNet
                     break;
             }
             IDbCommand aCommand = NewCommand(aText, CommandType.Text);
-            aCommand.Parameters.Add(NewParameter("AdapterID", DbType.Int32, ParameterDirection.Input, (Object)AdapterID));
-            aCommand.Parameters.Add(NewParameter("FromTime", DbType.DateTime, ParameterDirection.Input, (Object)FromTime));
-            aCommand.Parameters.Add(NewParameter("ToTime", DbType.DateTime, ParameterDirection.Input, (Object)ToTime));
+            aCommand.Parameters.Add(NewParameter("AdapterID", DbType.Int32, ParameterDirection.Input, AdapterID));
+            aCommand.Parameters.Add(NewParameter("FromTime", DbType.DateTime, ParameterDirection.Input, FromTime));
+            aCommand.Parameters.Add(NewParameter("ToTime", DbType.DateTime, ParameterDirection.Input, ToTime));
             bool Result = false;
             IDataReader aReader = null;
             try

@@ -279,7 +279,7 @@ namespace MSSQLDrvDotNet
 			{
 				reader = cmd.ExecuteReader();
 				//1
-				int recc = 0;
+				int recCount = 0;
 				while (reader.Read())
 				{
 					ReplRecord2 rec = new ReplRecord2();
@@ -288,7 +288,7 @@ namespace MSSQLDrvDotNet
 					rec.Status = Convert.ToInt32(reader.GetValue(2));
 					rec.RecIndex = Convert.ToInt32(reader.GetValue(3));
 					List.RecHeaders.Add(rec);
-					recc++;
+					recCount++;
 				}
 
 				foreach (int pid in ParamIDs)
@@ -296,7 +296,7 @@ namespace MSSQLDrvDotNet
 					TParameterRec tpr = new TParameterRec();
 					tpr.ID_Param = pid;
 					tpr.Values = new List<ParamEnhValue>();
-					for (int i = 0; i < recc; i++)
+					for (int i = 0; i < recCount; i++)
 					{
 						ParamEnhValue pv = new ParamEnhValue();
 						pv.IsNull = 1;
@@ -305,16 +305,16 @@ namespace MSSQLDrvDotNet
 					List.Values.Add(tpr);
 				}
 				//2
-				bool rslts = reader.NextResult();
+				reader.NextResult();
 				while (reader.Read())
 				{
-					int recidx = Convert.ToInt32(reader.GetValue(0));
-					int paridx = Convert.ToInt32(reader.GetValue(1));
+					int paridx = Convert.ToInt32(reader.GetValue(0));
+					int recidx = Convert.ToInt32(reader.GetValue(1));
 					double param = reader.GetDouble(2);
-					ParamEnhValue tq = List.Values[recidx].Values[paridx-1];
-						tq.Value = param;
-						tq.IsNull = 0;
-					List.Values[recidx].Values[paridx - 1] = tq;
+					ParamEnhValue val = List.Values[paridx].Values[recidx-1];
+						val.Value = param;
+						val.IsNull = 0;
+					List.Values[paridx].Values[recidx - 1] = val;
 				}
 				ret = true;
 			}
@@ -476,7 +476,7 @@ namespace MSSQLDrvDotNet
 			bool RecordExists;
 			bool ret = _Record_GetOuterMostID(AdapterID, DBType, TRecordOutermostDirection.Last, out LastID, out LastTime, out RecordExists);
 
-			return ret && RecordExists ? true : false;
+			return ret && RecordExists;
 		}
 		internal bool _Record_GetLast2(int AdapterID, int DBType, out int LastID, out DateTime Time)
 		{
@@ -493,7 +493,7 @@ namespace MSSQLDrvDotNet
 			bool RecordExists;
 			bool ret = _Record_GetOuterMostID(AdapterID, DBType, TRecordOutermostDirection.First, out FirstID, out FirstTime, out RecordExists);
 
-			return ret && RecordExists ? true : false;
+			return ret && RecordExists;
 		}
 		internal bool _Record_GetFirst2(int AdapterID, int DBType, out int FirstID, out DateTime Time)
 		{

@@ -259,16 +259,16 @@ namespace MSSQLDrvDotNet
                 res = cmd.ExecuteReader();
                 while (res.Read())
                 {
-                    int PI = res.GetInt32(0);
-                    if (PI >= 0 && PI < Params.Count)
+                    int ParamIdx = res.GetInt32(0);
+                    if (ParamIdx >= 0 && ParamIdx < Params.Count)
                     {
-                        int IN = res.GetInt32(1);
-                        if (IN >= 0 && IN < IntervalCnt)
+                        int IntervalIdx = res.GetInt32(1);
+                        if (IntervalIdx >= 0 && IntervalIdx < IntervalCnt)
                         {
                             ParamEnhValue val;
                             val.Value = res.GetDouble(2);
                             val.IsNull = 0;
-                            Params[PI].Values[IN] = val;
+                            Params[ParamIdx].Values[IntervalIdx] = val;
                         }
                     }
                 }
@@ -317,12 +317,12 @@ namespace MSSQLDrvDotNet
                     {
                         IntervalNums.Add(res.GetInt32(1));
                         Statuses.Add(res.GetInt32(2));
-                        int PI = res.GetInt32(4);
-                        if (PI >= 0 && PI < Params.Count)
+                        int ParamIdx = res.GetInt32(4);
+                        if (ParamIdx >= 0 && ParamIdx < Params.Count)
                         {
                             val.Value = res.GetDouble(5);
                             val.IsNull = 0;
-                            Params[PI].Values[j] = val;
+                            Params[ParamIdx].Values[j] = val;
                         }
                     }
                 }
@@ -427,16 +427,16 @@ namespace MSSQLDrvDotNet
                 res.NextResult();
                 while (res.Read())
                 {
-                    int PI = res.GetInt32(0);
-                    if (PI >= 0 && PI < Params.Count)
+                    int ParamIdx = res.GetInt32(0);
+                    if (ParamIdx >= 0 && ParamIdx < Params.Count)
                     {
-                        int IN = res.GetInt32(1) - 1;
-                        if (IN >= 0 && IN < IntervalCnt)
+                        int IntervalIdx = res.GetInt32(1) - 1;
+                        if (IntervalIdx >= 0 && IntervalIdx < IntervalCnt)
                         {
                             ParamEnhValue val;
                             val.Value = res.GetDouble(2);
                             val.IsNull = 0;
-                            Params[PI].Values[IN] = val;
+                            Params[ParamIdx].Values[IntervalIdx] = val;
                         }
                     }
                 }

@@ -462,8 +462,8 @@ namespace MSSQLDrvDotNet
 			lC2.Parameters.Add(NewParameter("MeasID", DbType.Int32, ParameterDirection.Input, null));
 			lC2.Parameters.Add(NewParameter("ParamID", DbType.Int32, ParameterDirection.Input, null));
 			int lMI;
-			int lMI_ = 0;
-			int lMI2_ = 0;
+			int lMeasType = 0;
+			int lMeasNum = 0;
 			int lID;
 			List<int> lMIs = new List<int>();
 			List<int> lMeasID = new List<int>();
@@ -477,17 +477,17 @@ namespace MSSQLDrvDotNet
 					lMI = me.Identifier;
 					if (lMI != -1)
 					{
-						lMI_ = lMI >> 16;
-						lMI2_ = lMI % 65536;
+						lMeasType = lMI >> 16;
+						lMeasNum = lMI % 65536;
 					}
 					else
-						if (!MeasuresNames.FindMeasure(me.Name, me.Koeff, ref lMI_, ref lMI2_))
+						if (!MeasuresNames.FindMeasure(me.Name, me.Koeff, ref lMeasType, ref lMeasNum))
 						{
-							lMI_ = 0;
-							lMI2_ = -1;
+							lMeasType = 0;
+							lMeasNum = -1;
 						}
 						else
-							lMI = lMI2_ | (lMI_ << 16);
+							lMI = lMeasNum | (lMeasType << 16);
 					if (lMI == -1)
 						lID = -1;
 					else
@@ -509,20 +509,20 @@ namespace MSSQLDrvDotNet
 						lID = lMIs.Count - 1;
 						lMeasID.Add(-1);
 					}
-					if ((lMI_ == 0) || me.IsDefault)
+					if ((lMeasType == 0) || me.IsDefault)
 					{
 						int lOutID;
-						_Measure_Add2(me.ParamID, lMI_, (lMI2_ == -1) ? 0 : lMI2_, me.Name, me.Koeff, me.IsMultiplier, me.IsDefault, out lOutID);
+						_Measure_Add2(me.ParamID, lMeasType, (lMeasNum == -1) ? 0 : lMeasNum, me.Name, me.Koeff, me.IsMultiplier, me.IsDefault, out lOutID);
 						lMeasID[lID] = lOutID;
 						continue;
 					}
 					if ((SType == ServerTypes.Oracle) || (SType == ServerTypes.Firebird))
 					{
-						((IDbDataParameter)lC.Parameters[0]).Value = lMI_;
-						((IDbDataParameter)lC.Parameters[1]).Value = lMI2_;
+						((IDbDataParameter)lC.Parameters[0]).Value = lMeasType;
+						((IDbDataParameter)lC.Parameters[1]).Value = lMeasNum;
 					}
 					((IDbDataParameter)lC.Parameters["MName"]).Value = me.Name ?? "";
-					lC.CommandText += ("(" + lMI_.ToString() + "," + lMI2_.ToString() + "," + lNamePrm + ",");
+					lC.CommandText += ("(" + lMeasType.ToString() + "," + lMeasNum.ToString() + "," + lNamePrm + ",");
 					lC.CommandText += me.Koeff.ToString("g", System.Globalization.CultureInfo.InvariantCulture);
 					lC.CommandText += (",'" + (me.IsMultiplier ? "T" : "F") + "')");
 					lC.ExecuteNonQuery();

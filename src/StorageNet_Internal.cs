@@ -676,8 +676,8 @@ namespace MSSQLDrvDotNet
                     _Info.MeasureNum = System.Convert.ToInt32(rdr.GetValue(1));
                     _Info.Name = rdr.GetString(2);
                     _Info.Koeff = rdr.GetDouble(3);
-                    var _grr = rdr.GetString(4);
-                    _Info.IsMultiplier = (_grr == "T") || (_grr == "1") ? true : false;
+                    string multiplierVal = rdr.GetString(4);
+                    _Info.IsMultiplier = (multiplierVal == "T") || (multiplierVal == "1");
                     res = true;
                 }
             }
