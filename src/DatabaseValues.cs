@@ -20,10 +20,10 @@ namespace MSSQLDrvDotNet
             this.FRecordID = ARecordID;
             this.FDBType = ADBType;
             this.FValues = new List<TDatabaseValueExt>();
-            foreach (int num in AParams)
+            foreach (int paramID in AParams)
             {
                 TDatabaseValueExt item = default(TDatabaseValueExt);
-                item.ID = num;
+                item.ID = paramID;
                 this.FValues.Add(item);
             }
             this.Refresh();
@@ -31,16 +31,16 @@ namespace MSSQLDrvDotNet
 
         private int GetIdx(int AID)
         {
-            int num;
+            int idx;
             try
             {
-                num = this.FValues.FindIndex(dv => dv.ID == AID);
+                idx = this.FValues.FindIndex(dv => dv.ID == AID);
             }
             catch
             {
-                num = -1;
+                idx = -1;
             }
-            return num;
+            return idx;
         }
 
         public TDatabaseValueExt ByID(int aID)

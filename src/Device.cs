@@ -14,7 +14,7 @@ namespace MSSQLDrvDotNet
     private Log FLog;
     public TDB_DeviceFullRec FInfo;
     public bool FCreatingNew;
-    private ParameterGroups fParameterGroups;
+    private ParameterGroups FParameterGroups;
 
     public override String Name
     {
@@ -52,9 +52,9 @@ namespace MSSQLDrvDotNet
         FInfo.DevData = "";
       }
       // Child objects are refreshed only if they were already created through their getters.
-      if (fParameterGroups != null)
+      if (FParameterGroups != null)
       {
-        fParameterGroups.Refresh();
+        FParameterGroups.Refresh();
       }
       if (FLog != null) FLog.Refresh();
       return RetVal;
@@ -149,11 +149,11 @@ namespace MSSQLDrvDotNet
     {
       get
       {
-        if (fParameterGroups == null)
+        if (FParameterGroups == null)
         {
-          fParameterGroups = (ParameterGroups)CreateParameterGroups();
+          FParameterGroups = (ParameterGroups)CreateParameterGroups();
         }
-        return fParameterGroups;
+        return FParameterGroups;
       }
     }
 

@@ -35,10 +35,9 @@ namespace MSSQLDrvDotNet
             if (flag)
             {
                 this.FParameters = new List<int>();
-                List<T2Int>.Enumerator enumerator2 = ret.GetEnumerator();
-                while (enumerator2.MoveNext())
+                foreach (T2Int param in ret)
                 {
-                    this.FParameters.Add(enumerator2.Current.ID);
+                    this.FParameters.Add(param.ID);
                 }
             }
             return flag;
@@ -46,19 +45,13 @@ namespace MSSQLDrvDotNet
 
         private DatabaseRecord GetRecord(int AID)
         {
-            DatabaseRecord local1;
-            DatabaseRecord member = (DatabaseRecord) this.FList.ItemByID(AID);
-            if (member != null)
+            DatabaseRecord record = (DatabaseRecord) this.FList.ItemByID(AID);
+            if (record == null)
             {
-                local1 = member;
+                record = (DatabaseRecord) this.CreateItemObj(AID);
+                this.FList.Add(record, AID);
             }
-            else
-            {
-                member = (DatabaseRecord) this.CreateItemObj(AID);
-                this.FList.Add(member, AID);
-                local1 = member;
-            }
-            return local1;
+            return record;
         }
 
         internal bool CheckRecordCount()
@@ -82,16 +75,16 @@ namespace MSSQLDrvDotNet
         public DatabaseRecord GetRecordByDate(DateTime aDateTime, bool aEqual)
         {
             int num;
-            TRecordCompareType equal;
+            TRecordCompareType compareType;
             if (aEqual)
             {
-                equal = TRecordCompareType.Equal;
+                compareType = TRecordCompareType.Equal;
             }
             else
             {
-                equal = TRecordCompareType.EqualOrMore;
+                compareType = TRecordCompareType.EqualOrMore;
             }
-            return (!base.Storage._Record_GetByDate(this.FAdapterID, this.FDBType, aDateTime, equal, out num) ? null : this.GetRecord(num));
+            return (!base.Storage._Record_GetByDate(this.FAdapterID, this.FDBType, aDateTime, compareType, out num) ? null : this.GetRecord(num));
         }
 
         public DatabaseRecord GetFirstRecord()
@@ -108,17 +101,12 @@ namespace MSSQLDrvDotNet
 
         public DatabaseRecord GetLastRecordByParamValue(int ParamIndex, double Value)
         {
-            DatabaseRecord local2;
             if ((this.FParameters == null) || (ParamIndex < 0) || (ParamIndex >= this.FParameters.Count))
             {
                 return null;
             }
-            else
-            {
-                int num;
-                local2 = !base.Storage._GetLastRecordByParamValue(this.FAdapterID, this.FParameters[ParamIndex], Value, out num) ? null : this.GetRecord(num);
-            }
-            return local2;
+            int num;
+            return !base.Storage._GetLastRecordByParamValue(this.FAdapterID, this.FParameters[ParamIndex], Value, out num) ? null : this.GetRecord(num);
         }
 
         public DatabaseRecord GetNextRecord(DatabaseRecord aRecord)

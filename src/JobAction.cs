@@ -10,9 +10,9 @@ namespace MSSQLDrvDotNet
         internal string FData;
         internal string FName;
 
-        public JobAction(StorageNet AStorage, int AID, int AActionID) : base(AStorage, AActionID)
+        public JobAction(StorageNet AStorage, int AJobID, int AActionID) : base(AStorage, AActionID)
         {
-            this.FJobID = AID;
+            this.FJobID = AJobID;
             this.Refresh();
         }
 

@@ -34,7 +34,7 @@ namespace MSSQLDrvDotNet
 
         internal ReplSupportResult CreateActionWithID(int aID_Action, int aID_Job, int aID_Device, string aActionName, int aActionType, bool aIsEnabled, string aActionData, int aActionOrder)
         {
-            ReplSupportResult failed = ReplSupportResult.Failed;
+            ReplSupportResult result = ReplSupportResult.Failed;
             if (aActionOrder == -1)
             {
                 aActionOrder = this.FList.Count;
@@ -49,9 +49,9 @@ namespace MSSQLDrvDotNet
                 action.FData = aActionData;
                 action.FOrder = aActionOrder;
                 this.FList.Add(action, aID_Action);
-                failed = ReplSupportResult.OK;
+                result = ReplSupportResult.OK;
             }
-            return failed;
+            return result;
         }
 
         public JobAction ByID(int aID)
@@ -75,10 +75,10 @@ namespace MSSQLDrvDotNet
         public JobAction CreateAction()
         {
             JobAction action = null;
-            if (base.Storage._Action_Add(this.FJobID, out int num))
+            if (base.Storage._Action_Add(this.FJobID, out int newID))
             {
-                action = (JobAction) this.CreateItemObj(num);
-                this.FList.Add(action, num);
+                action = (JobAction) this.CreateItemObj(newID);
+                this.FList.Add(action, newID);
             }
             return action;
         }

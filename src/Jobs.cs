@@ -29,7 +29,7 @@ namespace MSSQLDrvDotNet
 
         internal ReplSupportResult CreateJobWithID(int AJobID, string AJobName, bool AIsEnabled, int AStartMode, DateTime AStartTime, DateTime AOffsetTime, DateTime AMaxExecTime, string AJobOption)
         {
-            ReplSupportResult failed = ReplSupportResult.Failed;
+            ReplSupportResult result = ReplSupportResult.Failed;
             if (base.Storage._AddJobWithID(AJobID, AJobName, AIsEnabled, AStartMode, AStartTime, AOffsetTime, AMaxExecTime, AJobOption))
             {
                 Job job = (Job) this.CreateItemObj(AJobID);
@@ -40,9 +40,9 @@ namespace MSSQLDrvDotNet
                 job.FInfo.OffsetTime = AOffsetTime;
                 job.FInfo.MaxExecTime = AMaxExecTime;
                 this.FList.Add(job, AJobID);
-                failed = ReplSupportResult.OK;
+                result = ReplSupportResult.OK;
             }
-            return failed;
+            return result;
         }
 
         public Job ByID(int aID)
@@ -66,10 +66,10 @@ namespace MSSQLDrvDotNet
         public Job CreateJob()
         {
             Job job = null;
-            if (base.Storage._Job_Add(out int num))
+            if (base.Storage._Job_Add(out int newID))
             {
-                job = (Job) this.CreateItemObj(num);
-                this.FList.Add(job, num);
+                job = (Job) this.CreateItemObj(newID);
+                this.FList.Add(job, newID);
             }
             return job;
         }

@@ -11,24 +11,24 @@ namespace MSSQLDrvDotNet
         {
             get
             {
-                string str;
+                string name;
                 if (this.FRec.ID_Device < 0)
                 {
-                    str = "";
+                    name = "";
                 }
                 else
                 {
-                    Device obj2 = this.FStorage.Devices.ByID(this.FRec.ID_Device);
-                    if (obj2 != null)
+                    Device device = this.FStorage.Devices.ByID(this.FRec.ID_Device);
+                    if (device != null)
                     {
-                        str = obj2.Name;
+                        name = device.Name;
                     }
                     else
                     {
-                        str = "";
+                        name = "";
                     }
                 }
-                return str;
+                return name;
             }
         }
 

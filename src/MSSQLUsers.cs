@@ -96,12 +96,12 @@ namespace MSSQLDrvDotNet
 
         public override bool Refresh()
         {
-            // The local list shadows the FList field; the field is cleared and refilled with one
-            // null entry per stored ID, so only IDs are held until an object is set for an entry.
-            List<int> FList = Storage._Users_Enum();
+            // The list is cleared and refilled with one null entry per stored ID, so only IDs are
+            // held until an object is set for an entry.
+            List<int> IDs = Storage._Users_Enum();
             this.FList.Clear();
-            for (int i = 0; i < FList.Count; i++)
-                this.FList.Add(null, FList[i]);
+            for (int i = 0; i < IDs.Count; i++)
+                this.FList.Add(null, IDs[i]);
             return true;
         }
 

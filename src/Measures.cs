@@ -65,10 +65,10 @@ namespace MSSQLDrvDotNet
                 measure = (Measure) this.CreateItemObj(aID);
                 this.FList.Add(measure, aID, -1);
             }
-            else if (base.Storage._Measure_Add(this.FParamID, aID, out int num))
+            else if (base.Storage._Measure_Add(this.FParamID, aID, out int newID))
             {
-                measure = (Measure) this.CreateItemObj(num);
-                this.FList.Add(measure, num, -1);
+                measure = (Measure) this.CreateItemObj(newID);
+                this.FList.Add(measure, newID, -1);
             }
             return measure;
         }

@@ -65,7 +65,7 @@ namespace MSSQLDrvDotNet
 			if(Db==null || !Db.CheckRecordCount()) return;
 			Db.FCnt++;
 			if(this.Storage.AddThread != null)
-				Storage.AddThread.AddItem(this, (Array)ARecordBlock);
+				Storage.AddThread.AddItem(this, RecordData);
 		}
 
 		public void DropRecords(double ClearToDate, int AStopEvent)

@@ -35,26 +35,17 @@ namespace MSSQLDrvDotNet
 
 		public Parameter ByID(int aID)
 		{
-			if(FList.ItemByID(aID)==null)
-				return null;
-			else
-				return FList.ItemByID(aID) as Parameter;
+			return FList.ItemByID(aID) as Parameter;
 		}
 
 		public Parameter ByIdentifier(int aIdentifier)
 		{
-			if(FList.ItemByIdentifier(aIdentifier)==null)
-				return null;
-			else
-				return FList.ItemByIdentifier(aIdentifier) as Parameter;
+			return FList.ItemByIdentifier(aIdentifier) as Parameter;
 		}
 
 		public Parameter ByIndex(int aIndex)
 		{
-			if(FList.ItemByIdx(aIndex)==null)
-				return null;
-			else
-				return FList.ItemByIdx(aIndex) as Parameter;
+			return FList.ItemByIdx(aIndex) as Parameter;
 		}
 
 		public int Count

@@ -59,7 +59,7 @@ namespace MSSQLDrvDotNet {
 		/// Значения параметра
 		/// </summary>
 		public ParamEnhValue get_Values(int aIndex) {
-			return (ParamEnhValue)(FValues[aIndex]);
+			return FValues[aIndex];
 		}
 	}
 	/// <summary>
@@ -111,12 +111,12 @@ namespace MSSQLDrvDotNet {
 		/// </summary>
 		public ReportParam get_ParamVals(int aIndex) {
 			if (aIndex < 0 || aIndex >= FParams.Count) return null;
-			ReportParam FParam = (ReportParam)(FParams[aIndex]);
-			if (FParam == null) {
-				FParam = (ReportParam)(CreateReportParam(aIndex));
-				FParams[aIndex] = FParam;
+			ReportParam Param = FParams[aIndex];
+			if (Param == null) {
+				Param = (ReportParam)CreateReportParam(aIndex);
+				FParams[aIndex] = Param;
 			}
-			return FParam;
+			return Param;
 		}
 	}
 }
