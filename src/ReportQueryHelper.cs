@@ -123,9 +123,9 @@ namespace MSSQLDrvDotNet {
 		int _Steps(DateTime ATime) {
 			return (int)((ATime - StartTime).Ticks / TimeSpan.FromDays(TimeInc).Ticks);
 		}
-		int PrepareCalcArrays(ref List<TimeInterval> FTimes, ref List<TParameterRec> FParams) {
-			FTimes.Clear();
-			FParams.Clear();
+		int PrepareCalcArrays(ref List<TimeInterval> ATimes, ref List<TParameterRec> AParams) {
+			ATimes.Clear();
+			AParams.Clear();
 			int Result = _Steps(FinishTime);
 			FStatuses.Clear();
 			ParamEnhValue V;
@@ -133,7 +133,7 @@ namespace MSSQLDrvDotNet {
 				TimeInterval RT = new TimeInterval();
 				RT.Start = StartTime.AddDays(I * TimeInc);
 				RT.Finish = StartTime.AddDays((I + 1) * TimeInc);
-				FTimes.Add(RT);
+				ATimes.Add(RT);
 				FStatuses.Add(-1);
 			}
 			V.Value = 0;
@@ -144,7 +144,7 @@ namespace MSSQLDrvDotNet {
 				List<ParamEnhValue> VS = new List<ParamEnhValue>();
 				for (int J = 0; J < Result; J++) VS.Add(V);
 				R.Values = VS;
-				FParams.Add(R);
+				AParams.Add(R);
 			}
 			return Result;
 		}
@@ -171,8 +171,7 @@ namespace MSSQLDrvDotNet {
 			AList.Times = new List<TimeInterval>();
 			AList.Values = new List<TParameterRec>();
 			int RecordCnt = PrepareCalcArrays(ref AList.Times, ref AList.Values);
-			bool res = Storage._Get_Report_VarValues(this.FAdapterID, this.FStartTime, this.TimeInc, RecordCnt, AValuesOnBegin, ref AList.Values);
-			return res;
+			return Storage._Get_Report_VarValues(this.FAdapterID, this.FStartTime, this.TimeInc, RecordCnt, AValuesOnBegin, ref AList.Values);
 		}
 		///  <summary>
 		/// Осуществляет запрос расчета по переменным с тем сохранением одинаковых значений параметров и флагом записи метода расчета STEP
@@ -227,14 +226,14 @@ namespace MSSQLDrvDotNet {
 		///  <returns>Возвращает TRUE, если запрос выполнен и FALSE при ошибке выполнения</returns>
 		public bool GetVarDelta(out TReportQueryResult AList) {
 			AList = new TReportQueryResult();
-			List<bool> FIntegral = new List<bool>();
-			List<double> FOverloadValueList = new List<double>();
+			List<bool> Integral = new List<bool>();
+			List<double> OverloadValueList = new List<double>();
 			List<TimeInterval> NTimes;
-			List<TParameterRec> FQueryList;
+			List<TParameterRec> QueryList;
 			List<TParameterRec> NList = new List<TParameterRec>();
 			int RecordCnt, KLen, dst;
 			List<int> RIdxArr;
-			ParamEnhValue FQVal, FVal1, V, NullValue;
+			ParamEnhValue QVal, Val1, V, NullValue;
 			NullValue.Value = 0;
 			NullValue.IsNull = 1;
 			DateTime Finish = FFinishTime;    // запрос ведется на интервал дальше, время окончания восстанавливается после него
@@ -244,47 +243,43 @@ namespace MSSQLDrvDotNet {
 				TParameterRec rec;
 				rec.ID_Param = FParameters[i].ID_Param;
 				rec.Values = new List<ParamEnhValue>();
-				for (int j = 0; j < RecordCnt; j++) {
-					ParamEnhValue fv;
-					fv = NullValue;
-					rec.Values.Add(fv);
-				}
+				for (int j = 0; j < RecordCnt; j++) rec.Values.Add(NullValue);
 				NList.Add(rec);
 			}
-			bool res = GetVarValuesWithFlags(true, out NTimes, out FQueryList, out RIdxArr);
+			bool res = GetVarValuesWithFlags(true, out NTimes, out QueryList, out RIdxArr);
 			FFinishTime = Finish;
 			if (!res) return res;
-			if (FQueryList.Count > 0) {    //Получение информации о параметрах - идентификаторах записей
-				FIntegral = new List<bool>();
-				FOverloadValueList = new List<double>();
-				for (int i = 0; i < FQueryList.Count; i++) {
+			if (QueryList.Count > 0) {    //Получение информации о параметрах - идентификаторах записей
+				Integral = new List<bool>();
+				OverloadValueList = new List<double>();
+				for (int i = 0; i < QueryList.Count; i++) {
 					TDB_ParamRecExt rec;
-					if (Storage._Param_GetInfo(FQueryList[i].ID_Param, out rec)) {
-						FIntegral.Add(rec.ParamType == ParamType.Integral);
-						FOverloadValueList.Add(rec.OverloadValue);
+					if (Storage._Param_GetInfo(QueryList[i].ID_Param, out rec)) {
+						Integral.Add(rec.ParamType == ParamType.Integral);
+						OverloadValueList.Add(rec.OverloadValue);
 					} else {
-						FIntegral.Add(false);
-						FOverloadValueList.Add(0);
+						Integral.Add(false);
+						OverloadValueList.Add(0);
 					}
 				}
 			}
-			int PNum = FQueryList.Count;
+			int PNum = QueryList.Count;
 			KLen = RIdxArr.Count;
 			for (int i = 0; i < PNum; i++) {
 				for (int ii = 0; ii <= KLen - 2; ii++) {
 					dst = RIdxArr[ii + 1];
 					if (dst < 0 || RIdxArr[ii] < 0) continue;
 					V = NList[i].Values[RIdxArr[ii]]; //V - текущее значение результата - хранится в расписании под 1-ым ключем записи
-					FQVal = FQueryList[i].Values[ii + 1];
-					if ((FQVal.IsNull == 0) && (FStatuses[ii + 1] != -1) && ((FStatuses[ii + 1] & 2) != 0)) {
+					QVal = QueryList[i].Values[ii + 1];
+					if ((QVal.IsNull == 0) && (FStatuses[ii + 1] != -1) && ((FStatuses[ii + 1] & 2) != 0)) {
 						NList[i].Values[dst] = NullValue;
 						continue;
 					}
-					FVal1 = FQueryList[i].Values[ii];
-					if ((FVal1.IsNull == 1) || (FQVal.IsNull == 1)) continue;
+					Val1 = QueryList[i].Values[ii];
+					if ((Val1.IsNull == 1) || (QVal.IsNull == 1)) continue;
 					V.IsNull = 0;
-					V.Value = V.Value + FQVal.Value - FVal1.Value;
-					if (FIntegral[i] && (V.Value < 0.0)) V.Value += FOverloadValueList[i];
+					V.Value = V.Value + QVal.Value - Val1.Value;
+					if (Integral[i] && (V.Value < 0.0)) V.Value += OverloadValueList[i];
 					NList[i].Values[RIdxArr[ii]] = V;
 				}
 			}
@@ -302,7 +297,7 @@ namespace MSSQLDrvDotNet {
 		public bool GetVarOR(out TReportQueryResult AList) {
 			AList = new TReportQueryResult();
 
-			double FQVal, FVal;
+			double QVal, Val;
 			ParamEnhValue PVal, PNValue;
 			List<TimeInterval> NTimes = new List<TimeInterval>();
 			List<TParameterRec> NList = new List<TParameterRec>();
@@ -314,9 +309,9 @@ namespace MSSQLDrvDotNet {
 				for (int j = 0; j < NList.Count; j++) {
 					PVal = NList[j].Values[dst];
 					PNValue = NList[j].Values[i]; // индексом записи
-					if (PVal.IsNull == 1) FQVal = 0.0; else FQVal = PVal.Value;
-					if (PNValue.IsNull == 1) FVal = 0.0; else FVal = PNValue.Value;
-					PVal.Value = (int)FQVal | (int)FVal;
+					if (PVal.IsNull == 1) QVal = 0.0; else QVal = PVal.Value;
+					if (PNValue.IsNull == 1) Val = 0.0; else Val = PNValue.Value;
+					PVal.Value = (int)QVal | (int)Val;
 					PVal.IsNull = (short)(PVal.IsNull & PNValue.IsNull);
 					NList[j].Values[dst] = PVal;
 				}
@@ -332,7 +327,7 @@ namespace MSSQLDrvDotNet {
 		///  <returns>Возвращает TRUE, если запрос выполнен и FALSE при ошибке выполнения</returns>
 
 		public bool GetVarAVG(out TReportQueryResult AList) {
-			double FQVal, FVal;
+			double QVal, Val;
 			ParamEnhValue PVal, PNValue;
 
 			AList = new TReportQueryResult();
@@ -350,17 +345,17 @@ namespace MSSQLDrvDotNet {
 
 			if (res) {
 				for (int i = 0; i < RecordCnt; i++) {
-					DateTime FDate = NTimes[i].Start;
-					int dst = _Steps(FDate);
-					int dst2 = _Steps(FDate.AddDays(-_OneSec));
+					DateTime StartDate = NTimes[i].Start;
+					int dst = _Steps(StartDate);
+					int dst2 = _Steps(StartDate.AddDays(-_OneSec));
 					if (dst >= 0 && dst < RecordCnt) {
 						for (int j = 0; j < NList.Count; j++) {
 							PNValue = QList[j].Values[i];
 							if (PNValue.IsNull == 1) continue;
 							PVal = NList[j].Values[dst];
-							if (PVal.IsNull == 1) FQVal = 0.0; else FQVal = PVal.Value;
-							if (PNValue.IsNull == 1) FVal = 0.0; else FVal = PNValue.Value;
-							PVal.Value = FQVal + FVal;
+							if (PVal.IsNull == 1) QVal = 0.0; else QVal = PVal.Value;
+							if (PNValue.IsNull == 1) Val = 0.0; else Val = PNValue.Value;
+							PVal.Value = QVal + Val;
 							PVal.IsNull = (short)(PVal.IsNull & PNValue.IsNull);
 							NList[j].Values[dst] = PVal;
 							if (PVal.IsNull == 0) ++NIdx[j, dst];
@@ -371,9 +366,9 @@ namespace MSSQLDrvDotNet {
 							PNValue = QList[j].Values[i];
 							if (PNValue.IsNull == 1) continue;
 							PVal = NList[j].Values[dst2];
-							if (PVal.IsNull == 1) FQVal = 0.0; else FQVal = PVal.Value;
-							if (PNValue.IsNull == 1) FVal = 0.0; else FVal = PNValue.Value;
-							PVal.Value = FQVal + FVal;
+							if (PVal.IsNull == 1) QVal = 0.0; else QVal = PVal.Value;
+							if (PNValue.IsNull == 1) Val = 0.0; else Val = PNValue.Value;
+							PVal.Value = QVal + Val;
 							PVal.IsNull = (short)(PVal.IsNull & PNValue.IsNull);
 							NList[j].Values[dst2] = PVal;
 							if (PVal.IsNull == 0) ++NIdx[j, dst2];
