@@ -110,10 +110,9 @@ namespace MSSQLDrvDotNet
                 }
             }
             Parameters cParams = AGroup.Parameters;
-            int cParamCount = Values.GetUpperBound(0) - Values.GetLowerBound(0) + 1 + 2;
             List<int> pIDs = new List<int>();
-            List<double> Values1 = new List<double>();
-            List<double> Values2 = new List<double>();
+            List<double> ParamValues = new List<double>();
+            List<double> MeasureValues = new List<double>();
             // Подготавливаем данные
             Parameter p;
             // Values are matched to group parameters by position, and entries beyond the last
@@ -130,10 +129,10 @@ namespace MSSQLDrvDotNet
                 p = cParams.ByIndex(j);
                 if (p == null) continue;
                 pIDs.Add(p.ID);
-                Values1.Add(d);
+                ParamValues.Add(d);
                 // The second column is the raw value times the parameter's MulKoeff; for example,
                 // 1.5 with a coefficient of 2 is stored as 1.5 and 3.
-                Values2.Add(d * p.MulKoeff);
+                MeasureValues.Add(d * p.MulKoeff);
             } // for
             // The parameters with identifiers 1001 and 1002, when the group has them, receive the
             // user ID and the state, stored unscaled in both columns.
@@ -141,15 +140,15 @@ namespace MSSQLDrvDotNet
             if (p != null)
             {
                 pIDs.Add(p.ID);
-                Values1.Add(UserID);
-                Values2.Add(UserID);
+                ParamValues.Add(UserID);
+                MeasureValues.Add(UserID);
             }
             p = cParams.ByIdentifier(1002);
             if (p != null)
             {
                 pIDs.Add(p.ID);
-                Values1.Add(State);
-                Values2.Add(State);
+                ParamValues.Add(State);
+                MeasureValues.Add(State);
             }
             if (pIDs.Count > 0)
             {
@@ -238,8 +237,8 @@ namespace MSSQLDrvDotNet
                         // SQL.
                         string realValue = string.Format(valueS
                             , pIDs[i].ToString()
-                            , Values1[i].ToString("G", CultureInfo.InvariantCulture)
-                            , Values2[i].ToString("G", CultureInfo.InvariantCulture));
+                            , ParamValues[i].ToString("G", CultureInfo.InvariantCulture)
+                            , MeasureValues[i].ToString("G", CultureInfo.InvariantCulture));
 
                         cmd.CommandText += realValue;
                     }
@@ -267,8 +266,8 @@ namespace MSSQLDrvDotNet
                         string cv = string.Format("SELECT @AdapterID,@{0},@{1},@{2} ", id, v, m);
                         cmd.CommandText += (i == 0) ? cv : "UNION ALL " + cv;
                         cmd.Parameters.Add(FStg.NewParameter(id, DbType.Int32, ParameterDirection.Input, pIDs[i]));
-                        cmd.Parameters.Add(FStg.NewParameter(v, DbType.Double, ParameterDirection.Input, Values1[i]));
-                        cmd.Parameters.Add(FStg.NewParameter(m, DbType.Double, ParameterDirection.Input, Values2[i]));
+                        cmd.Parameters.Add(FStg.NewParameter(v, DbType.Double, ParameterDirection.Input, ParamValues[i]));
+                        cmd.Parameters.Add(FStg.NewParameter(m, DbType.Double, ParameterDirection.Input, MeasureValues[i]));
                     }
                     if (mySQL)
                         cmd.CommandText += "ON DUPLICATE KEY UPDATE PARAM_VALUE=VALUES(PARAM_VALUE), MEASURE_VALUE=VALUES(MEASURE_VALUE)";
