@@ -383,11 +383,7 @@ namespace MSSQLDrvDotNet
             if (File.Exists(file_path) == false)
                 return "";
 
-            string rslt_s = "";
-
-            rslt_s = File.ReadAllText(file_path, Encoding.GetEncoding("windows-1251"));
-
-            return rslt_s;
+            return File.ReadAllText(file_path, Encoding.GetEncoding("windows-1251"));
         }
 
         /// <summary>

@@ -271,9 +271,9 @@ namespace MSSQLDrvDotNet
         internal bool _Adapter_GetRecCnt(int ADeviceID, int AAdapterID, int ADBType, out int ACount)
         {
             bool RetCode = true; ACount = 0;
-            string cur_query = "SELECT COUNT(*) FROM RECORDS WHERE ID_ADAPTER = @P";
-            string repl_query = "SELECT COUNT(*) FROM RECORDS_CUR WHERE ID_ADAPTER = @P";
-            using (IDbCommand aCommand = NewCommand((ADBType == 0) ? cur_query : repl_query, CommandType.Text))
+            string records_query = "SELECT COUNT(*) FROM RECORDS WHERE ID_ADAPTER = @P";
+            string cur_records_query = "SELECT COUNT(*) FROM RECORDS_CUR WHERE ID_ADAPTER = @P";
+            using (IDbCommand aCommand = NewCommand((ADBType == 0) ? records_query : cur_records_query, CommandType.Text))
             {
                 aCommand.Parameters.Add(NewParameter("P", DbType.Int32, ParameterDirection.Input, AAdapterID));
                 try

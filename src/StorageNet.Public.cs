@@ -334,13 +334,13 @@ namespace MSSQLDrvDotNet
             return res;
         }
         /// <summary>
-        /// The method type found by the helper is discarded, and only the time is returned.
+        /// The record ID found by the helper is discarded, and only the time is returned.
         /// </summary>
         public ReplSupportResult GetFirstRecTime(int ADeviceID, int AAdapterID, int AMethod, out DateTime AFirstTime)
         {
             ReplSupportResult res;
-            int aMethodType;
-            if (_Record_GetFirst2(AAdapterID, AMethod, out aMethodType, out AFirstTime))
+            int aRecordID;
+            if (_Record_GetFirst2(AAdapterID, AMethod, out aRecordID, out AFirstTime))
                 res = ReplSupportResult.OK;
             else if (Connected)
                 res = ReplSupportResult.Failed;
@@ -355,8 +355,8 @@ namespace MSSQLDrvDotNet
         public ReplSupportResult GetLastRecTime(int ADeviceID, int AAdapterID, int AMethod, out DateTime ALastTime)
         {
             ReplSupportResult res;
-            int aMethodType;
-            if (_Record_GetLast2(AAdapterID, AMethod, out aMethodType, out ALastTime))
+            int aRecordID;
+            if (_Record_GetLast2(AAdapterID, AMethod, out aRecordID, out ALastTime))
                 res = ReplSupportResult.OK;
             else if (Connected)
                 res = ReplSupportResult.Object_or_Parent_not_Exists;
